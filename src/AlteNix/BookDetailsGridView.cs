@@ -121,7 +121,7 @@ namespace AlteNix
 			// root's key while holding a lock on the records collection.
 			if (source != null && source.Records != null)
 				lock (source.Records)
-					return BookNode.SortRecords(source.Records.Values, item => item.GetRoot().Record.Key, false);
+					return BookNode.SortRecords(source.Records.Values, item => item.GetRoot().GetRecord().Key, false);
 			else
 				return new List<BookNode>();
 		}
@@ -289,7 +289,7 @@ namespace AlteNix
 		/// </summary>
 		internal void ReloadPreservingState()
 		{
-			GridDrawing.SuspendPainting(this);
+			GridDrawing.SuspendDrawing(this);
 
 			// Sort, selection and scroll are captured before SetLibrary, because SetLibrary resets
 			// the sort to key ascending and expands every group.
@@ -334,7 +334,7 @@ namespace AlteNix
 
 			UpdateStatus();
 
-			GridDrawing.ResumePainting(this);
+			GridDrawing.ResumeDrawing(this);
 		}
 
 		/// <summary>
@@ -805,7 +805,7 @@ namespace AlteNix
 			var root = (item as BookRootNode);
 			// Only a root with more than one file is a group. Single-file roots never show a
 			// toggle, and IsExpanded is false for them.
-			return (root != null && root.Record.Files != null && root.Record.Files.Count > 1);
+			return (root != null && root.GetRecord().Files != null && root.GetRecord().Files.Count > 1);
 		}
 
 		private bool IsExpanded(BookRootNode root)

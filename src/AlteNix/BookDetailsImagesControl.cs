@@ -55,13 +55,13 @@ namespace AlteNix
         #endregion
 
         #region <base class overrides>
-        internal override void OnNodeChanged(BookNode stkData)
+        internal override void SetBookContext(BookNode stkData)
         {
-            base.OnNodeChanged(stkData);
+            base.SetBookContext(stkData);
 
             Refresh_Control();
         }
-        internal override ToolTip GetToolTipComponent()
+        internal override ToolTip GetToolTip()
         {
             return ToolTip1;
         }
@@ -88,7 +88,7 @@ namespace AlteNix
         {
             if (Delivery_Item_Exists())
             {
-                string sFile = Get_Page_Directory(Get_Work_Page().Get_File());
+                string sFile = GetAbsoluteFilePath(GetBookContext().GetFile());
                 // On failure pctImage keeps the image it showed before. Only the no-item case
                 // below clears it.
                 try
@@ -101,7 +101,7 @@ namespace AlteNix
                 }
                 catch (Exception ex)
                 {
-                    Show_Message("Error opening image - {{E8FC3F31-4BDA-4BE3-8849-7DF706BF388F}} - " + Environment.NewLine + "File - " + sFile + " does not exist or cannot be accessed" + Environment.NewLine + "Exception - ", false);
+                    DisplayMessage("Error opening image - {{E8FC3F31-4BDA-4BE3-8849-7DF706BF388F}} - " + Environment.NewLine + "File - " + sFile + " does not exist or cannot be accessed" + Environment.NewLine + "Exception - ", false);
                     AppController.LogMessage("Image file not found - " + sFile + "does not exist or cannot be accessed" + Environment.NewLine + " Exception Details" + ex.Message + "." );
                 }
             }
@@ -120,17 +120,17 @@ namespace AlteNix
 
             if (Delivery_Item_Exists())
             {
-                if (Get_Work_Page().Get_File() == Get_Work_Page().Get_Chapter().Get_File())
+                if (GetBookContext().GetFile() == GetBookContext().GetRoot().GetFile())
                 {
                     iIndex = 0;
                 }
                 else
                 {
-                    List<BookChildNode> lstPages = Get_Work_Page().Get_Chapter().aPages;
+                    List<BookChildNode> lstPages = GetBookContext().GetRoot().Children;
 
                     for (int iCount = 0; iCount < lstPages.Count; iCount++)
                     {
-                        if (Get_Work_Page().Get_File() == lstPages[iCount].Get_File())
+                        if (GetBookContext().GetFile() == lstPages[iCount].GetFile())
                         {
                             iIndex = iCount + 1;
                             break;
@@ -142,7 +142,7 @@ namespace AlteNix
         }
         private bool Delivery_Item_Exists()
         {
-            return (Get_Work_Page() != null) && (Get_Work_Page().Get_File() != null);
+            return (GetBookContext() != null) && (GetBookContext().GetFile() != null);
         }
         private void Update_Buttons()
         {
@@ -158,12 +158,12 @@ namespace AlteNix
 
             Button btnNewVoice = sender as Button;
 
-            if (Get_Work_Page() != null)
+            if (GetBookContext() != null)
             {
                 // FindIndex gives -1 for a sender outside the list, leaving cToggleVoice null so
                 // nothing happens.
                 int iToggledButton = m_btnImageSources.FindIndex(B => B == btnNewVoice);
-                BookRootNode cChapter = Get_Work_Page().Get_Chapter();
+                BookRootNode cChapter = GetBookContext().GetRoot();
                 BookNode cToggleVoice = null;
 
                 if (iToggledButton == 0)
@@ -172,11 +172,11 @@ namespace AlteNix
                 }
                 else if (iToggledButton > 0)
                 {
-                    cToggleVoice = cChapter.aPages[iToggledButton - 1];
+                    cToggleVoice = cChapter.Children[iToggledButton - 1];
                 }
 
                 // Choosing the node already shown raises no PageSelected event.
-                if (cToggleVoice != null && cToggleVoice != Get_Work_Page())
+                if (cToggleVoice != null && cToggleVoice != GetBookContext())
                 {
                     Set_WorkPage(cToggleVoice);
                 }
@@ -188,37 +188,37 @@ namespace AlteNix
             int iCurrentImageIndex = Get_Item_Index();
 
             // Set tool bar status
-            CollectionHelpers.Set_Control_Enabled(Delivery_Item_Exists(), m_btnRedoCrop, m_btnClearRotate, m_btnRedoRotate, m_btnCapture);
-            CollectionHelpers.Set_Control_Enabled(Get_Work_Page() != null, m_btnClearCrop);
+            CollectionHelpers.SetEnabled(Delivery_Item_Exists(), m_btnRedoCrop, m_btnClearRotate, m_btnRedoRotate, m_btnCapture);
+            CollectionHelpers.SetEnabled(GetBookContext() != null, m_btnClearCrop);
             // Insert needs fewer than four audio chapters, and also an audio directory unless the
             // count is zero. A record with no audio chapters enables it even without a directory.
-            CollectionHelpers.Set_Control_Enabled(Get_Work_Page() != null && Get_Work_Page().Get_Record().Audio_Chapter_Count() < 4 && (!string.IsNullOrEmpty(Get_API().sAudioDirectory) || Get_Work_Page().Get_Record().Audio_Chapter_Count() == 0), m_btnInsert);
+            CollectionHelpers.SetEnabled(GetBookContext() != null && GetBookContext().GetRecord().GetFileCount() < 4 && (!string.IsNullOrEmpty(PrimaryBookStorage.sAudioDirectory) || GetBookContext().GetRecord().GetFileCount() == 0), m_btnInsert);
 
             // All are disabled first, so that without a chapter none stays enabled from an earlier
             // node.
             m_btnImageSources.ForEach(B => B.Enabled = false);
-            if (Get_Work_Page() != null && Get_Work_Page().Get_Chapter() != null)
+            if (GetBookContext() != null && GetBookContext().GetRoot() != null)
             {
 
-                m_btnImageSources[0].Enabled = Get_Work_Page().Get_Chapter().Get_File() != null;
-                if (Get_Work_Page().Get_Chapter().aPages != null)
+                m_btnImageSources[0].Enabled = GetBookContext().GetRoot().GetFile() != null;
+                if (GetBookContext().GetRoot().Children != null)
                 {
                     // Button i is enabled when at least i pages exist. With 2 pages, buttons 1 and
                     // 2 are enabled and button 3 stays disabled from the reset above. This also
                     // keeps the aPages index in ToggledVoice within range.
                     for (int iCount = 1; iCount < 4; iCount++)
                     {
-                        m_btnImageSources[iCount].Enabled = Get_Work_Page().Get_Chapter().aPages.Count >= iCount;
+                        m_btnImageSources[iCount].Enabled = GetBookContext().GetRoot().Children.Count >= iCount;
 
                     }
                 }
 
             }
 
-            CollectionHelpers.Set_Control_Enabled(iCurrentImageIndex > 0, m_btnDelete, m_btnCopy);
-            // The index test comes first, so Get_Work_Page() is only dereferenced when an item
+            CollectionHelpers.SetEnabled(iCurrentImageIndex > 0, m_btnDelete, m_btnCopy);
+            // The index test comes first, so GetBookContext() is only dereferenced when an item
             // exists. With 3 audio pages, CutHere and Paste are enabled at index 0 and 1 only.
-            CollectionHelpers.Set_Control_Enabled(iCurrentImageIndex >= 0 && iCurrentImageIndex + 1 < Get_Work_Page().Get_Chapter().Audio_Page_Count(), m_btnCutHere, m_btnPaste);
+            CollectionHelpers.SetEnabled(iCurrentImageIndex >= 0 && iCurrentImageIndex + 1 < GetBookContext().GetRoot().Audio_Page_Count(), m_btnCutHere, m_btnPaste);
         }
         // Fire Event - Tell organiser to update / move to a new control / panel.
         private void Set_WorkPage(BookNode cPage)
@@ -244,17 +244,17 @@ namespace AlteNix
         {
             BookNode cPage = null;
 
-            if (Get_Work_Page() != null)
+            if (GetBookContext() != null)
             {
-                BookRootNode cChapter = Get_Work_Page().Get_Chapter();
+                BookRootNode cChapter = GetBookContext().GetRoot();
 
                 if (iNumber == 0)
                 {
                     cPage = cChapter;
                 }
-                else if (iNumber > 0 && iNumber - 1 < cChapter.aPages.Count)
+                else if (iNumber > 0 && iNumber - 1 < cChapter.Children.Count)
                 {
-                    cPage = cChapter.aPages[iNumber - 1];
+                    cPage = cChapter.Children[iNumber - 1];
                 }
             }
             return cPage;
@@ -280,9 +280,9 @@ namespace AlteNix
         {
             int iCurrentVoice = Get_Item_Index();
 
-            // The lower bound short-circuits before Get_Work_Page() is used, so an empty selection
+            // The lower bound short-circuits before GetBookContext() is used, so an empty selection
             // beeps rather than throwing.
-            if (iCurrentVoice >= 0 && iCurrentVoice + 1 < Get_Work_Page().Get_Chapter().Audio_Page_Count())
+            if (iCurrentVoice >= 0 && iCurrentVoice + 1 < GetBookContext().GetRoot().Audio_Page_Count())
             {
                 BookNode cNewVoice = Get_Voice_Page(iCurrentVoice + 1);
 
@@ -299,27 +299,27 @@ namespace AlteNix
         }
         private void Instruction_Copy_Source()
         {
-            if (Get_Work_Page() != null && Clipboard.ContainsImage())
+            if (GetBookContext() != null && Clipboard.ContainsImage())
             {
                 // Cut records are refused here, so inserting before a page is limited to records
                 // that are not cut.
-                if (!Get_Work_Page().Get_Record().Is_Cut())
+                if (!GetBookContext().GetRecord().Is_Cut())
                 {
                     // A negative result counts as failure. Zero or more counts as success, and the
                     // host is told the record changed.
-                    if (Get_API().Insert_Before(Get_Work_Page().Get_Record(), Clipboard.GetImage()) >= 0)
+                    if (PrimaryBookStorage.Insert_Before(GetBookContext().GetRecord(), Clipboard.GetImage()) >= 0)
                     {
-                        Call_Set_Chapter(Get_Work_Page().Get_Record());
+                        Call_Set_Chapter(GetBookContext().GetRecord());
                     }
                     else
                     {
-                        Show_Message("Doh! Couldn't insert image.", true);
+                        DisplayMessage("Doh! Couldn't insert image.", true);
 
                     }
                 }
                 else
                 {
-                    Show_Message("Sorry!. Only a chapter can have entrenched pages. Please click ('Here') to add the new image.", true);
+                    DisplayMessage("Sorry!. Only a chapter can have entrenched pages. Please click ('Here') to add the new image.", true);
                 }
             }
             else
@@ -330,19 +330,19 @@ namespace AlteNix
         // Paste Image [Over Current Image]
         private void ReplaceButton_Click(object sender, EventArgs e)
         {
-            if (Get_Work_Page() != null && Clipboard.ContainsImage())
+            if (GetBookContext() != null && Clipboard.ContainsImage())
             {
                 // Only a chapter is overwritten. Any other record goes to the insert path, and the
                 // return skips the confirmation prompt.
-                if (!Get_Work_Page().Get_Record().Is_Chapter())
+                if (!GetBookContext().GetRecord().Is_Chapter())
                 {
                     Instruction_Copy_Source();
 
                     return;
                 }
-                else if (YesNo("Do you want to overwrite the chapter with the clipboard image?"))
+                else if (DisplayYesNoQuestion("Do you want to overwrite the chapter with the clipboard image?"))
                 {
-                    if (Get_API().Replace_Image(Get_Work_Page().Get_File(), Clipboard.GetImage()))
+                    if (PrimaryBookStorage.Replace_Image(GetBookContext().GetFile(), Clipboard.GetImage()))
                     {
                         // Rereads the file from disk so the replaced picture shows. No host event
                         // is raised on this path.
@@ -351,7 +351,7 @@ namespace AlteNix
                     }
                     else
                     {
-                        Show_Message("Doh! Couldn't replace the page", true);
+                        DisplayMessage("Doh! Couldn't replace the page", true);
                     }
                 }
             }
@@ -367,10 +367,10 @@ namespace AlteNix
 
             if (iImageIndex > 0)
             {
-                BookNode cVoice = Get_Work_Page();
+                BookNode cVoice = GetBookContext();
                 BookNode cBaseVoice = Get_Voice_Page(iImageIndex - 1);
-                string sCurrentImageFile = Get_Page_Directory(cVoice.Get_File());
-                string sBaseImageFile = Get_Page_Directory(cBaseVoice.Get_File());
+                string sCurrentImageFile = GetAbsoluteFilePath(cVoice.GetFile());
+                string sBaseImageFile = GetAbsoluteFilePath(cBaseVoice.GetFile());
 
                 // The two files are swapped on disk, then the earlier node is selected because the
                 // current image now lives in its file. From page 1 the swap is with the chapter
@@ -381,7 +381,7 @@ namespace AlteNix
                 }
                 else
                 {
-                    Show_Message("Unable to move the Voice Item.", true);
+                    DisplayMessage("Unable to move the Voice Item.", true);
                 }
             }
             else
@@ -391,19 +391,19 @@ namespace AlteNix
         }
         private void SwapForward_Click(System.Object sender, EventArgs e)
         {
-            if (Get_Work_Page() != null)
+            if (GetBookContext() != null)
             {
                 int iCurrentVoiceCount = Get_Item_Index();
-                int iFileCount = Get_Work_Page().Get_Record().Audio_Chapter_Count();
+                int iFileCount = GetBookContext().GetRecord().GetFileCount();
 
                 // The bound comes from the record's Audio_Chapter_Count. With 3 files, indexes 0
                 // and 1 can swap forward and the last one beeps.
                 if (iCurrentVoiceCount >= 0 && iCurrentVoiceCount < iFileCount - 1)
                 {
-                    BookNode cCurrentVoice = Get_Work_Page();
+                    BookNode cCurrentVoice = GetBookContext();
                     BookNode cNextVoice = Get_Voice_Page(iCurrentVoiceCount + 1);
-                    string sCurrentVoice = Get_Page_Directory(cCurrentVoice.Get_File());
-                    string sNextVoice = Get_Page_Directory(cNextVoice.Get_File());
+                    string sCurrentVoice = GetAbsoluteFilePath(cCurrentVoice.GetFile());
+                    string sNextVoice = GetAbsoluteFilePath(cNextVoice.GetFile());
 
                     if (CollectionHelpers.Swap_Files(sCurrentVoice, sNextVoice))
                     {
@@ -412,7 +412,7 @@ namespace AlteNix
                     }
                     else
                     {
-                        Show_Message("Unable to move the Voice Item.", true);
+                        DisplayMessage("Unable to move the Voice Item.", true);
 
                     }
                 }
@@ -431,14 +431,14 @@ namespace AlteNix
         {
             // Delivery_Item_Exists short-circuits, so the path is only built for an existing file.
             // A missing item and a failed crop both beep.
-            if (!Delivery_Item_Exists() || !CollectionHelpers.Redo_Crop(Get_Page_Directory(Get_Work_Page().Get_File())))
+            if (!Delivery_Item_Exists() || !CollectionHelpers.Redo_Crop(GetAbsoluteFilePath(GetBookContext().GetFile())))
             {
                 AppController.PlayWarningBeep();
             }
         }
         private void ClearRotate_Click(object sender, EventArgs e)
         {
-            if (!Delivery_Item_Exists() || !CollectionHelpers.Clear_Rotate(Get_Page_Directory(Get_Work_Page().Get_File())))
+            if (!Delivery_Item_Exists() || !CollectionHelpers.Clear_Rotate(GetAbsoluteFilePath(GetBookContext().GetFile())))
             {
                 AppController.PlayWarningBeep();
             }
@@ -447,18 +447,18 @@ namespace AlteNix
         {
             if (Delivery_Item_Exists())
             {
-                if (YesNo("This will re-split the entire book to add a new page at point - " + Environment.NewLine + Get_Page_Directory(Get_Work_Page().Get_File()) + "." + Environment.NewLine + "This will delete any subsequent improvements."))
+                if (DisplayYesNoQuestion("This will re-split the entire book to add a new page at point - " + Environment.NewLine + GetAbsoluteFilePath(GetBookContext().GetFile()) + "." + Environment.NewLine + "This will delete any subsequent improvements."))
                 {
                     // On success the host is told and the method returns. A failure shows a
                     // message, and a declined prompt does nothing.
-                    if (Get_API().Add_CutPoint_For_Audio(Get_Work_Page()))
+                    if (PrimaryBookStorage.Add_CutPoint_For_Audio(GetBookContext()))
                     {
-                        Call_Update_Page(Get_Work_Page());
+                        Call_Update_Page(GetBookContext());
                         return;
                     }
                     else
                     {
-                        Show_Message("Unable to add a new page.", true);
+                        DisplayMessage("Unable to add a new page.", true);
 
                     }
                 }
@@ -472,17 +472,17 @@ namespace AlteNix
         {
             if (Delivery_Item_Exists())
             {
-                if (YesNo("Do you wish to redo " + CollectionHelpers.Format_Count("{0} file(s)", Get_Work_Page().Get_Record().Audio_Chapter_Count()) + " in " + Get_Work_Page().Get_Record().sTitle + "." + Environment.NewLine + "This will delete any subsequent improvements."))
+                if (DisplayYesNoQuestion("Do you wish to redo " + CollectionHelpers.FormatCount("{0} file(s)", GetBookContext().GetRecord().GetFileCount()) + " in " + GetBookContext().GetRecord().sTitle + "." + Environment.NewLine + "This will delete any subsequent improvements."))
                 {
                     bool bChanged = false;
 
                     // Each file is tried in turn. A failure shows a message and the loop carries
                     // on with the next file.
-                    foreach (BookFile cFile in EnumerableExtensions.Copy<BookFile>(Get_Work_Page().Get_Record().aFiles))
+                    foreach (BookFile cFile in EnumerableExtensions.Copy<BookFile>(GetBookContext().GetRecord().Files))
                     {
-                        if (!Get_API().Redo_File(Get_Work_Page().Get_Record(), cFile))
+                        if (!PrimaryBookStorage.Redo_File(GetBookContext().GetRecord(), cFile))
                         {
-                            Show_Message("Unable to redo " + Get_Page_Directory(cFile) + ".", true);
+                            DisplayMessage("Unable to redo " + GetAbsoluteFilePath(cFile) + ".", true);
                         }
                         else
                         {
@@ -494,7 +494,7 @@ namespace AlteNix
                     // failed.
                     if (bChanged)
                     {
-                        Call_Update_Page(Get_Work_Page());
+                        Call_Update_Page(GetBookContext());
                     }
                 }
             }
@@ -505,7 +505,7 @@ namespace AlteNix
         }
         private void Control_FontChanged(System.Object sender, EventArgs e)
         {
-            CollectionHelpers.Adjust_Controls(1, m_btnInsert, m_btnClearCrop, m_btnCopy, m_btnPaste, m_btnCapture, m_btnRedoRotate, m_btnClearRotate, m_btnRedoCrop);
+            CollectionHelpers.UpdateButtonLayout(1, m_btnInsert, m_btnClearCrop, m_btnCopy, m_btnPaste, m_btnCapture, m_btnRedoRotate, m_btnClearRotate, m_btnRedoCrop);
         }
         private void InitializeComponent()
         {

@@ -45,14 +45,14 @@ namespace AlteNix
 			InitializeComponent();
 		}
 
-		internal override void OnBookChanged(BookNode item_)
+		internal override void SetBookContext(BookNode item_)
 		{
 			// Reloads only when there was no book, there is no new book, or the new book has a
 			// different FileDataProvider. Switching between items that share one provider keeps
 			// the current controls.
-			if (CurrentItem == null || item_ == null || !object.ReferenceEquals(CurrentItem.FileDataProvider, item_.FileDataProvider))
+			if (GetBookContext() == null || item_ == null || !object.ReferenceEquals(GetBookContext().GetRecord(), item_.GetRecord()))
 			{
-				base.OnBookChanged(item_);
+				base.SetBookContext(item_);
 				LoadNotesFromFile();
 			}
 		}
@@ -76,8 +76,8 @@ namespace AlteNix
 				NotesFieldValueControl.isDirty = false;
 				NotesFieldValueControl.Enter += field_OnEnter;
 				NotesFieldValueControl.Leave += field_OnLeave;
-				NotesFieldValueControl.CaretMoved += field_OnSubControlEnter;
-				NotesFieldValueControl.NotesChanged += field_OnNotesChanged;
+				NotesFieldValueControl.CaretPositionChanged += field_OnSubControlEnter;
+				NotesFieldValueControl.CaretMoved += field_OnNotesChanged;
 				m_FieldValueControls.Add(NotesFieldValueControl);
 			}
 			// add in revsere order because the docking mode has captions at the top
@@ -108,9 +108,9 @@ namespace AlteNix
 			SaveNotesToFile();
 		}
 
-		internal override ToolTip NoteToolTip
+		internal override ToolTip GetToolTip()
 		{
-			get { return toolTip1; }
+			return toolTip1;
 		}
 
 		internal static bool IsOnScreen(Control ctrl_)
@@ -202,7 +202,7 @@ namespace AlteNix
 		{
 			if (IsLoaded())
 			{
-				string NotesFilePath = GetAbsoluteFilePath(CurrentItem.FileDataProvider.NotesFilePath);
+				string NotesFilePath = GetAbsoluteFilePath(GetBookContext().GetRecord().NotesFilePath);
 				try
 				{
 					// The file is read before comparing. A missing or unreadable file ends in the
@@ -271,12 +271,12 @@ namespace AlteNix
 		private void LoadNotesFromFile()
 		{
 			bool SuccessfullyLoadedNotes = false;
-			if (CurrentItem != null)
+			if (GetBookContext() != null)
 			{
-				BookRecord daisyBook = CurrentItem.FileDataProvider;
+				BookRecord daisyBook = GetBookContext().GetRecord();
 				if (daisyBook != null && daisyBook.NotesFilePath != null)
 				{
-					string notesFilePath = GetAbsoluteFilePath(CurrentItem.FileDataProvider.NotesFilePath);
+					string notesFilePath = GetAbsoluteFilePath(GetBookContext().GetRecord().NotesFilePath);
 					try
 					{
 						// The file text is trimmed before comparing, so whitespace-only
@@ -390,8 +390,8 @@ namespace AlteNix
 		{
 			bool Result = false;
 			Library Book = PrimaryBookStorage;
-			BookRecord FileDataProvider = CurrentItem.FileDataProvider;
-			string MetaDataName = FileDataProvider.RelativePath;
+			BookRecord FileDataProvider = GetBookContext().GetRecord();
+			string MetaDataName = FileDataProvider.Key;
 			BookFile notesFile = Book.CreateNotesFile(MetaDataName);
 			if (notesFile != null)
 			{
@@ -503,7 +503,7 @@ namespace AlteNix
 
 		private bool IsLoaded()
 		{
-			return CurrentItem != null && CurrentItem.FileDataProvider != null && CurrentItem.FileDataProvider.NotesFilePath != null;
+			return GetBookContext() != null && GetBookContext().GetRecord() != null && GetBookContext().GetRecord().NotesFilePath != null;
 		}
 
 		internal string NotesText
@@ -518,10 +518,10 @@ namespace AlteNix
 
 		private void UpdateControlState()
 		{
-			CollectionHelpers.SetEnabled(CurrentItem != null, new Control[] { button1, btnImportNotes, btnPasteNotes });
+			CollectionHelpers.SetEnabled(GetBookContext() != null, new Control[] { button1, btnImportNotes, btnPasteNotes });
 			// This overrides the state set on the line above. Import also needs at least one field
 			// name registered for NotesText.
-			btnImportNotes.Enabled = CurrentItem != null && FieldNameRegistry.GetFieldNames(NotesText).Count > 0;
+			btnImportNotes.Enabled = GetBookContext() != null && FieldNameRegistry.GetFieldNames(NotesText).Count > 0;
 			CollectionHelpers.SetEnabled(IsLoaded(), new Control[] { btnExportNotes, btnExportAllNotes, btnShowNotes, btnSaveNotes });
 			int field_i = m_FieldValueControls.FindIndex(x => x.IsHighlighted);
 			int last_vis_index = m_FieldValueControls.FindLastIndex(delegate (NotesFieldValueControl x)
@@ -539,17 +539,17 @@ namespace AlteNix
 			bool SuccessfullyDeletedNotesFile = false;
 			if (IsLoaded())
 			{
-				string NotesFilePath = GetAbsoluteFilePath(CurrentItem.FileDataProvider.NotesFilePath);
-				if (!ask_user_ || DisplayYesNoQuestion(App2.UiStrings.DeleteNotesFileQuestion() + CurrentItem.FileDataProvider.RelativePath + App2.UiStrings.QuestionMark()))
+				string NotesFilePath = GetAbsoluteFilePath(GetBookContext().GetRecord().NotesFilePath);
+				if (!ask_user_ || DisplayYesNoQuestion(App2.UiStrings.DeleteNotesFileQuestion() + GetBookContext().GetRecord().Key + App2.UiStrings.QuestionMark()))
 				{
 					if (CollectionHelpers.DeleteFile(NotesFilePath, false))
 					{
 						// The path is cleared on the root node's record, not on CurrentItem's own
 						// record.
-						CurrentItem.GetRootNode().FileDataProvider.NotesFilePath = null;
+						GetBookContext().GetRoot().GetRecord().NotesFilePath = null;
 						ParseTextString(null, false);
 						SaveNotesToFile();
-						AppEvents.OnBookRecordChanged(PrimaryBookStorage, CurrentItem.FileDataProvider);
+						AppEvents.OnBookRecordChanged(PrimaryBookStorage, GetBookContext().GetRecord());
 						SuccessfullyDeletedNotesFile = true;
 						UpdateControlState();
 					}
@@ -577,7 +577,7 @@ namespace AlteNix
 
 		private void BtnExportAllNotesClick(object sender_, EventArgs e_)
 		{
-			if (!IsLoaded() || !CollectionHelpers.OpenFileInEditor(GetAbsoluteFilePath(CurrentItem.FileDataProvider.NotesFilePath)))
+			if (!IsLoaded() || !CollectionHelpers.OpenFileInEditor(GetAbsoluteFilePath(GetBookContext().GetRecord().NotesFilePath)))
 			{
 				AppController.PlayWarningBeep();
 			}
@@ -585,7 +585,7 @@ namespace AlteNix
 
 		private void BtnExportNotesClick(object sender_, EventArgs e_)
 		{
-			if (!IsLoaded() || !CollectionHelpers.ShowFileInFolder(GetAbsoluteFilePath(CurrentItem.FileDataProvider.NotesFilePath)))
+			if (!IsLoaded() || !CollectionHelpers.ShowFileInFolder(GetAbsoluteFilePath(GetBookContext().GetRecord().NotesFilePath)))
 			{
 				AppController.PlayWarningBeep();
 			}
@@ -636,9 +636,9 @@ namespace AlteNix
 			if (e.AssociatedControl == this.btnImportNotes)
 			{
 				string toolstring = string.Empty;
-				if (FieldNameRegistry.FieldNamesByKey.ContainsKey(NotesText))
+				if (FieldNameRegistry.Templates.ContainsKey(NotesText))
 				{
-					foreach (string entry in FieldNameRegistry.FieldNamesByKey[NotesText])
+					foreach (string entry in FieldNameRegistry.Templates[NotesText])
 					{
 						if (string.IsNullOrEmpty(toolstring))
 						{
@@ -667,7 +667,7 @@ namespace AlteNix
 			bool cancelled = false;
 			ImportResult result = PrimaryBookStorage.ImportNotes(relativePath_, out cancelled, false, null);
 			bool doImport = false;
-			string fullPath = Path.Combine(PrimaryBookStorage.BaseDirectory, relativePath_);
+			string fullPath = Path.Combine(PrimaryBookStorage.RootPath, relativePath_);
 			if (result == null)
 			{
 				DisplayMessage(App2.UiStrings.ImportNoResultPrefix() + fullPath + App2.UiStrings.ImportNoResultSuffix(), true);
@@ -742,9 +742,9 @@ namespace AlteNix
 
 		private void BtnPasteNotesClick(object sender_, EventArgs e_)
 		{
-			if (CurrentItem != null)
+			if (GetBookContext() != null)
 			{
-				ImportResult result = ImportNotesFromLibrary(CurrentItem.FileDataProvider.RelativePath);
+				ImportResult result = ImportNotesFromLibrary(GetBookContext().GetRecord().Key);
 				if (result != null)
 				{
 					ApplyImportResult(result);

@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Media;
 using System.Windows.Forms;
-using Localization;
+using UiStrings = App2.UiStrings;
 using Support;
 
 #endregion
@@ -98,7 +98,7 @@ namespace AlteNix
         {
             if (HasUrlFile())
             {
-                string path = GetFilePath(GetBookContext().GetRecord().UrlFile);
+                string path = GetAbsoluteFilePath(GetBookContext().GetRecord().UrlFile);
                 SetUrlText(CollectionHelpers.ReadUrl(path));
                 return;
             }
@@ -122,7 +122,7 @@ namespace AlteNix
         private void OpenButton_Click(object sender, EventArgs e)
         {
             BookFile file = GetBookContext().GetRecord().UrlFile;
-            if (file == null || !CollectionHelpers.OpenFile(GetFilePath(file)))
+            if (file == null || !CollectionHelpers.OpenFile(GetAbsoluteFilePath(file)))
             {
                 AppController.PlayWarningBeep();
             }
@@ -149,22 +149,22 @@ namespace AlteNix
             bool result = false;
             if (HasUrlFile())
             {
-                string path = GetFilePath(GetBookContext().GetRecord().UrlFile);
-                if (Confirm(UiStrings.DeleteUrlPrompt() + GetBookContext().GetRecord().FolderPath +
+                string path = GetAbsoluteFilePath(GetBookContext().GetRecord().UrlFile);
+                if (DisplayYesNoQuestion(UiStrings.DeleteUrlPrompt() + GetBookContext().GetRecord().Key +
                             UiStrings.QuestionMark()))
                 {
                     if (CollectionHelpers.DeleteFile(path, false))
                     {
                         // The record is cleared and the change raised only after the file is
                         // really gone.
-                        GetBookContext().GetCurrent().GetRecord().UrlFile = null;
-                        AppEvents.RaiseBookChanged(GetController(), GetBookContext().GetRecord());
+                        GetBookContext().GetRoot().GetRecord().UrlFile = null;
+                        AppEvents.OnBookRecordChanged(PrimaryBookStorage, GetBookContext().GetRecord());
                         SetUrlText(null);
                         result = true;
                     }
                     else
                     {
-                        ShowError(UiStrings.DeleteUrlFailed() + Environment.NewLine + UiStrings.OpenQuote() + path +
+                        DisplayMessage(UiStrings.DeleteUrlFailed() + Environment.NewLine + UiStrings.OpenQuote() + path +
                                   UiStrings.CloseQuote() + Environment.NewLine + UiStrings.CheckAccess(), true);
                     }
                 }
@@ -176,7 +176,7 @@ namespace AlteNix
         private void FolderButton_Click(object sender, EventArgs e)
         {
             if (!HasUrlFile() ||
-                !CollectionHelpers.ShowInFolder(GetFilePath(GetBookContext().GetRecord().UrlFile)))
+                !CollectionHelpers.ShowFileInFolder(GetAbsoluteFilePath(GetBookContext().GetRecord().UrlFile)))
             {
                 AppController.PlayWarningBeep();
             }
@@ -190,45 +190,45 @@ namespace AlteNix
         {
             if (GetBookContext() != null && GetBookContext().GetRecord() != null)
             {
-                string folder = GetBookContext().GetRecord().FolderPath;
+                string folder = GetBookContext().GetRecord().Key;
                 if (string.IsNullOrEmpty(url))
                 {
                     if (GetBookContext().GetRecord().UrlFile != null)
                     {
-                        string path = GetFilePath(GetBookContext().GetRecord().UrlFile);
+                        string path = GetAbsoluteFilePath(GetBookContext().GetRecord().UrlFile);
                         if (CollectionHelpers.DeleteFile(path, false))
                         {
-                            GetBookContext().GetCurrent().GetRecord().UrlFile = null;
+                            GetBookContext().GetRoot().GetRecord().UrlFile = null;
                             UpdateButtons();
-                            AppEvents.RaiseBookChanged(GetController(), GetBookContext().GetRecord());
+                            AppEvents.OnBookRecordChanged(PrimaryBookStorage, GetBookContext().GetRecord());
                             return;
                         }
 
-                        ShowError(UiStrings.DeleteUrlFailed() + Environment.NewLine + UiStrings.OpenQuote() + path +
+                        DisplayMessage(UiStrings.DeleteUrlFailed() + Environment.NewLine + UiStrings.OpenQuote() + path +
                                   UiStrings.CloseQuote() + Environment.NewLine + UiStrings.CheckAccess(), false);
                     }
 
                     return;
                 }
 
-                BookFile file = GetController().CreateUrlFile(folder);
+                BookFile file = PrimaryBookStorage.CreateUrlFile(folder);
                 bool saved = file != null;
                 if (saved)
                 {
-                    saved = CollectionHelpers.WriteUrlFile(url, GetFilePath(file));
+                    saved = CollectionHelpers.WriteUrlFile(url, GetAbsoluteFilePath(file));
                     if (saved)
                     {
                         // The record points at the new file only after the write succeeded, so a
                         // failed write leaves the old link in place.
                         GetBookContext().GetRecord().UrlFile = file;
                         UpdateButtons();
-                        AppEvents.RaiseBookChanged(GetController(), GetBookContext().GetRecord());
+                        AppEvents.OnBookRecordChanged(PrimaryBookStorage, GetBookContext().GetRecord());
                     }
                 }
 
                 if (!saved)
                 {
-                    ShowError(UiStrings.CreateUrlFailed() + folder + UiStrings.CloseQuote() + Environment.NewLine +
+                    DisplayMessage(UiStrings.CreateUrlFailed() + folder + UiStrings.CloseQuote() + Environment.NewLine +
                               UiStrings.CheckAccess(), false);
                 }
             }
@@ -325,7 +325,7 @@ namespace AlteNix
                     flag = true;
                     string cleaned = CleanUrl(text);
                     if (string.IsNullOrWhiteSpace(urlTextBox.Text) ||
-                        AskYesNo(UiStrings.ReplaceUrlPrompt() + cleaned + UiStrings.ReplaceUrlPromptEnd()))
+                        DisplayYesNoQuestion(UiStrings.ReplaceUrlPrompt() + cleaned + UiStrings.ReplaceUrlPromptEnd()))
                     {
                         flag = true;
                         urlTextBox.Text = cleaned;
@@ -377,7 +377,7 @@ namespace AlteNix
                 bool changed = record.UrlFile == null;
                 if (!changed)
                 {
-                    changed = CollectionHelpers.ReadUrl(GetFilePath(record.UrlFile)) != url;
+                    changed = CollectionHelpers.ReadUrl(GetAbsoluteFilePath(record.UrlFile)) != url;
                 }
 
                 if (changed)
@@ -392,7 +392,7 @@ namespace AlteNix
         /// </summary>
         private void BookDetailsUrlControl_FontChanged(object sender, EventArgs e)
         {
-            CollectionHelpers.AdjustButtons(1,
+            CollectionHelpers.UpdateButtonLayout(1,
                 new Control[] {openButton, pasteButton, cleanButton, deleteButton, folderButton});
         }
 

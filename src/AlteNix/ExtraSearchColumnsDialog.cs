@@ -96,7 +96,7 @@ namespace AlteNix
 
 		private void dialog_Load(object sender, EventArgs e)
 		{
-			CollectionHelpers.UseLargerIfHighContrast(this);
+			CollectionHelpers.ApplyFormSettings(this);
 			this.linkUpControl(this.stringVariablesSelectionControl, this.stringFields);
 			this.linkUpControl(this.dateVariablesSelectionControl, this.dateFields);
 			this.linkUpControl(this.numberVariablesSelectionControl, this.numberFields);
@@ -179,7 +179,7 @@ namespace AlteNix
 
 		private ColumnCatalog.ColumnDefinition FindColumn(string columnName)
 		{
-			return this.selectedColumns.Find((ColumnCatalog.ColumnDefinition column) => FolderHasher.IsSame(column.Name, true, columnName));
+			return this.selectedColumns.Find((ColumnCatalog.ColumnDefinition column) => FolderHasher.IsNameMatch(column.Name, true, columnName));
 		}
 
 		private void setNoteButton_Click(object sender, EventArgs e)

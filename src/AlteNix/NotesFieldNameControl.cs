@@ -59,8 +59,8 @@ namespace AlteNix {
             this.cueTextBox.AutoCompleteSource = AutoCompleteSource.CustomSource;
             this.cueTextBox.AutoCompleteMode = AutoCompleteMode.Suggest;
             this.cueTextBox.AutoCompleteCustomSource = new AutoCompleteStringCollection();
-            foreach (var checkBoxButKey in FieldNameRegistry.cqc.Keys) {
-                var s3 = FieldNameRegistry.cqc[checkBoxButKey];
+            foreach (var checkBoxButKey in FieldNameRegistry.Templates.Keys) {
+                var s3 = FieldNameRegistry.Templates[checkBoxButKey];
                 foreach (var item in s3) {
                     this.cueTextBox.AutoCompleteCustomSource.Add(App2.UiStrings.dwj() + item);
                 }
@@ -86,7 +86,7 @@ namespace AlteNix {
             }
             var result = String.IsNullOrEmpty(error);
             if (!result) {
-                MainForms.MessageDialogs.atr(this.FindForm(), error, MessageBoxIcon.Hand);
+                MainForms.MessageDialogs.ShowMessage(this.FindForm(), error, MessageBoxIcon.Hand);
                 this.cueTextBox.Focus();
             }
             return result;

@@ -39,16 +39,16 @@ namespace AlteNix
     private void RenameAudioBookDialog_Load(object sender, EventArgs e)
     {
       // Set the dialog type
-      CollectionHelpers.SetDialogType(this);
+      CollectionHelpers.ApplyFormSettings(this);
 
       // Show the library root, the book's folder and its current name
       if (book != null)
       {
         cboBookLocation.Text = primaryRoot;
-        cboBookLocationText.Text = Path.GetDirectoryName(book.Filepath);
+        cboBookLocationText.Text = Path.GetDirectoryName(book.Key);
         // The file name part of Filepath is the current name. CurrentName's setter puts it into
         // both the read-only label and the new-name box.
-        CurrentName = Path.GetFileName(book.Filepath);
+        CurrentName = Path.GetFileName(book.Key);
       }
     }
 
@@ -82,7 +82,7 @@ namespace AlteNix
         // The new path stays in the book's folder, e.g. Filepath "Fiction\Old" and NewName "New"
         // give "Fiction\New".
         return Path.Combine(
-          Path.GetDirectoryName(book.Filepath), NewName);
+          Path.GetDirectoryName(book.Key), NewName);
       }
     }
 
@@ -172,7 +172,7 @@ namespace AlteNix
         // library's book list and as a folder on disk under primaryRoot.
         if (library != null)
         {
-          if (library.AudioBooks.ContainsKey(newRelativePath))
+          if (library.Records.ContainsKey(newRelativePath))
           {
             ShowErrorMessage(UiStrings.BookExistsError());
           }
@@ -232,7 +232,7 @@ namespace AlteNix
       string oldName = CurrentName;
       string newName = NewName;
       string newRelativePath = Path.Combine(cboBookLocationText.Text.Trim(), newName);
-      string oldRelativePath = book.Filepath;
+      string oldRelativePath = book.Key;
       string complNewPathname = Path.Combine(primaryRoot, newRelativePath);
       string complOldPathname = Path.Combine(primaryRoot, oldRelativePath);
 
@@ -245,7 +245,7 @@ namespace AlteNix
 
       if (result && book.HasTracks())
       {
-        foreach (BookFile track in book.AudioTracksList)
+        foreach (BookFile track in book.Files)
         {
           result = UpdateOneFile(track, oldName, newName);
           if (!result)

@@ -22,7 +22,7 @@ namespace AlteNix {
             InitializeComponent();
             this.Icon = System.Drawing.Icon.ExtractAssociatedIcon(Application.ExecutablePath);
             this.Text = App2.UiStrings.dth() + this.Text;
-            Support.CollectionHelpers.cle(this);
+            Support.CollectionHelpers.ApplyFormSettings(this);
         }
 
         internal String GetCurrentName() {

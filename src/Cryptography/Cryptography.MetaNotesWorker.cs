@@ -29,10 +29,10 @@ namespace Cryptography {
             StartedAt = DateTime.Now;
             // Clearing FinishedAt makes Elapsed report TimeSpan.MinValue until ProcessItems ends.
             FinishedAt = DateTime.MinValue;
-            this.__nc5cb5352b02412a2fb74f71c();
+            this.Run();
         }
 
-        internal override void ProcessItems() {
+        internal override void Execute() {
             int index = 0;
             foreach (var item in Items) {
                 // index is incremented before the cancel check, so reported positions run from 1
@@ -40,7 +40,7 @@ namespace Cryptography {
                 index++;
                 // Cancellation is checked once per item. On break, the remaining items keep their
                 // previous state, and FinishedAt is still set below.
-                if (alo()) {
+                if (IsCancelled()) {
                     break;
                 }
 
@@ -62,39 +62,39 @@ namespace Cryptography {
         }
         
         private void WriteNotes(Support.MetaNotesItem item) {
-            string path = item.File.yp;
+            string path = item.File.Key;
             bool flag;
             // Metadata is overwritten even when the import returns null, so a failed item reports
             // -1 from Number, Duration and Size.
-            Support.ImportResult result=item.Metadata=Store.wh(path, out flag, true, IsCancelled);
+            Support.ImportResult result=item.Metadata=Store.ImportNotes(path, out flag, true, IsCancelled);
             if (result==null) {
                 item.State = MetaNotesOperationState.Error;
-                item.Message = App2.UiStrings.fjb()+item.File.yp+App2.UiStrings.dkr();
+                item.Message = App2.UiStrings.fjb()+item.File.Key+App2.UiStrings.dkr();
             }
             else {
                 // A zero ye or yf counts as nothing to write, and the notes file is not touched.
                 if (result.ye==0 || result.yf==0) {
                     item.State = MetaNotesOperationState.NoChange;
-                    item.Message = App2.UiStrings.fjc()+item.File.yp+App2.UiStrings.fjd();
+                    item.Message = App2.UiStrings.fjc()+item.File.Key+App2.UiStrings.fjd();
                 }
                 else {
                     // A missing yv is fetched once through Store.wr and kept on the record. If
                     // that also fails, the item ends as Error.
-                    if (item.File.yv==null) {
-                        item.File.yv = Store.wr(path);
-                        if (item.File.yv==null) {
+                    if (item.File.NotesFilePath==null) {
+                        item.File.NotesFilePath = Store.CreateNotesFile(path);
+                        if (item.File.NotesFilePath==null) {
                             item.State = MetaNotesOperationState.Error;
                             item.Message = App2.UiStrings.fje()+path+App2.UiStrings.fjf();
                         }
                     }
-                    if (item.File.yv!=null) {
-                        string notesPath = Store.wj(item.File.yv);
+                    if (item.File.NotesFilePath!=null) {
+                        string notesPath = Store.GetAbsoluteFilePath(item.File.NotesFilePath);
                         try {
                             Support.NotesDocument notes = new Support.NotesDocument(System.IO.File.ReadAllText(notesPath).Trim());
                             // yb(result) reports whether the notes changed, and the file is
                             // rewritten only then. Encoding.UTF8 writes a byte order mark.
                             if (notes.yb(result)) {
-                                System.IO.File.WriteAllText(notesPath, notes.yb(), System.Text.Encoding.UTF8);
+                                System.IO.File.WriteAllText(notesPath, notes.GetTextToWrite(), System.Text.Encoding.UTF8);
                                 item.State = MetaNotesOperationState.Updated;
                             }
                             else {
@@ -111,8 +111,8 @@ namespace Cryptography {
         }
 
         private void ReadNotes(Support.MetaNotesItem item) {
-            if (item.File.yv!=null) {
-                string notesPath = Store.wj(item.File.yv);
+            if (item.File.NotesFilePath!=null) {
+                string notesPath = Store.GetAbsoluteFilePath(item.File.NotesFilePath);
                 try {
                     Support.NotesDocument notes = new Support.NotesDocument(System.IO.File.ReadAllText(notesPath).Trim());
                     item.State = MetaNotesOperationState.None;
@@ -146,7 +146,7 @@ namespace Cryptography {
             }
         }
         private bool IsCancelled() {
-            return alo();
+            return base.IsCancelled();
         }
 
         internal event EventHandler<ItemProcessedEventArgs> ItemProcessed;

@@ -174,7 +174,7 @@ namespace Cryptography
 
             AppController.LogMessage(App2.UiStrings.ScanStartPrefix() + query + App2.UiStrings.CompiledLabel() + compiledMode.ToString() + App2.UiStrings.ClosingBracket());
 
-            foreach (Support.BookRecord record in Source.GetRecords())
+            foreach (Support.BookRecord record in Source.Records.Values)
             {
                 if (IsFinished())
                 {
