@@ -89,13 +89,18 @@ namespace AlteNix.Tests
 			}
 		}
 
+		private static string SourceFolder([CallerFilePath] string source = "")
+		{
+			return Path.GetDirectoryName(source);
+		}
+
 		[Fact]
-		public void AdClickOpensLinkThroughShell([CallerFilePath] string source = "")
+		public void AdClickOpensLinkThroughShell()
 		{
 			string log = Path.GetTempFileName();
 			File.Delete(log);
 			string path = Environment.GetEnvironmentVariable("PATH");
-			Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "..", "..", "stubs", "bin")) + Path.PathSeparator + path);
+			Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(Path.Combine(SourceFolder(), "..", "..", "stubs", "bin")) + Path.PathSeparator + path);
 			Environment.SetEnvironmentVariable("XDG_OPEN_LOG", log);
 			try
 			{
