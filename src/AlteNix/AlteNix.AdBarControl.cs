@@ -153,7 +153,7 @@ namespace AlteNix {
             try {
                 // Process.Start hands the string to the shell. Any failure is ignored and the
                 // click then does nothing.
-                Process.Start(str);
+                Support.CollectionHelpers.ShellOpen(str, string.Empty);
             }
             catch (Exception) {
             }

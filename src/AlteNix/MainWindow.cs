@@ -160,6 +160,7 @@ namespace AlteNix
 			this.imagesPanel.AddImageChanged(new EventHandler<ItemSelectedArgs>(this.imagesPanel_PageSelected));
 			this.imagesPanel.AddNodeActivated(this.imagesPanel_PageActivated);
 			this.notesPanel.Dock = DockStyle.Fill;
+			this.notesPanel.CreateNoteFields();
 			this.librarySplit.Panel1.Controls.Add(this.grid);
 			this.librarySplit.Panel2.Controls.Add(this.notesPanel);
 			this.librarySplit.Panel2.Controls.Add(this.imagesPanel);
@@ -242,7 +243,7 @@ namespace AlteNix
 			this.statusStrip.Items.Add(this.statusLabel);
 
 			// MainWindow
-			this.ClientSize = new Size(1100, 720);
+			this.ClientSize = new Size(1220, 740);
 			this.Controls.Add(this.tabs);
 			this.Controls.Add(this.adBar);
 			this.Controls.Add(this.menu);
@@ -262,7 +263,9 @@ namespace AlteNix
 				this.StartPosition = FormStartPosition.Manual;
 				this.Bounds = bounds;
 			}
-			this.librarySplit.SplitterDistance = this.librarySplit.Width / 2;
+			this.librarySplit.SplitterDistance = Math.Max(this.librarySplit.Width - 480, this.librarySplit.Width / 2);
+			// The columns are sized from the grid's width, so they are made once it has its place.
+			this.grid.ConfigureGrid();
 			this.grid.ApplyToolTipSettings();
 			this.portBox.Value = Math.Max(this.portBox.Minimum, Math.Min(this.portBox.Maximum, AppController.Config.CurrentPort));
 			this.addressLabel.Text = "Address: " + AppController.GetLocalIpAddress();
@@ -285,6 +288,7 @@ namespace AlteNix
 			this.scanJob?.Cancel();
 			this.metaWorker?.Cancel();
 			AppController.RemoveLogListener(this.OnLogLine);
+			this.grid.DetachLibraryEvents();
 			AppController.Config.Bounds.Rectangle = this.WindowState == FormWindowState.Normal ? this.Bounds : this.RestoreBounds;
 			base.OnFormClosing(e);
 		}
@@ -475,13 +479,12 @@ namespace AlteNix
 
 		private void columnsItem_Click(object sender, EventArgs e)
 		{
+			// The dialog keeps the choice when it closes; it has no OK button.
 			using (ExtraSearchColumnsDialog dialog = new ExtraSearchColumnsDialog())
 			{
-				if (dialog.ShowDialog(this) == DialogResult.OK)
-				{
-					this.SetResultColumns();
-				}
+				dialog.ShowDialog(this);
 			}
+			this.SetResultColumns();
 		}
 
 		private void SetResultColumns()

@@ -194,7 +194,7 @@ namespace App2
 		internal static string RuntimeArchiveName() { return "Runtime.zip"; }
 		internal static string ServerExecutableName() { return "LibraryServer.exe"; }
 		internal static string ProgramName() { return "AlteNix"; }
-		internal static string HostProcessName() { return "mono"; }
+		internal static string HostProcessName() { return "mono-sgen"; }
 		internal static string DefaultIpAddress() { return "127.0.0.1"; }
 		internal static string ProbeHost() { return ConfigurationManager.AppSettings["ProbeHost"]; }
 

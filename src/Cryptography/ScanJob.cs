@@ -1009,7 +1009,7 @@ namespace Support
             return new TriState(result);
         }
 
-        public static TriState operator |(TriState left, TriState right)
+        public static TriState operator &(TriState left, TriState right)
         {
             TriStateValue result = TriStateValue.Unknown;
             if (left.Value == TriStateValue.False || right.Value == TriStateValue.False)
@@ -1028,7 +1028,7 @@ namespace Support
             return new TriState(result);
         }
 
-        public static TriState operator &(TriState left, TriState right)
+        public static TriState operator |(TriState left, TriState right)
         {
             TriStateValue result = TriStateValue.Unknown;
             if (left.Value == TriStateValue.True || right.Value == TriStateValue.True)

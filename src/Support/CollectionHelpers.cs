@@ -102,7 +102,7 @@ namespace Support
 		/// fails anyway (mono/mono#19836). Its exit code tells whether it could open the path; one
 		/// still running after a few seconds counts as opening.
 		/// </summary>
-		private static bool ShellOpen(string path, string verb)
+		internal static bool ShellOpen(string path, string verb)
 		{
 			try
 			{

@@ -100,6 +100,7 @@ namespace AlteNix.Tests
 			string log = Path.GetTempFileName();
 			File.Delete(log);
 			string path = Environment.GetEnvironmentVariable("PATH");
+			string oldLog = Environment.GetEnvironmentVariable("XDG_OPEN_LOG");
 			Environment.SetEnvironmentVariable("PATH", Path.GetFullPath(Path.Combine(SourceFolder(), "..", "..", "stubs", "bin")) + Path.PathSeparator + path);
 			Environment.SetEnvironmentVariable("XDG_OPEN_LOG", log);
 			try
@@ -121,7 +122,7 @@ namespace AlteNix.Tests
 			finally
 			{
 				Environment.SetEnvironmentVariable("PATH", path);
-				Environment.SetEnvironmentVariable("XDG_OPEN_LOG", null);
+				Environment.SetEnvironmentVariable("XDG_OPEN_LOG", oldLog);
 				File.Delete(log);
 			}
 		}

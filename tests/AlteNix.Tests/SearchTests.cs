@@ -152,6 +152,30 @@ namespace AlteNix.Tests
 			Assert.Equal(new[] { "Johann Sebastian Bach", "Sacred" }, FieldNameRegistry.ExtraColumns.Select(match.GetColumnValue));
 		}
 
+		[Fact]
+		public void RegistryLineKeepsTemplatesAndColumns()
+		{
+			string before = FieldNameRegistry.ToSettingsString();
+			try
+			{
+				FieldNameRegistry.Templates.Clear();
+				FieldNameRegistry.AddTemplate("a:b;c|d", new List<string> { "x,y", "題名" });
+				FieldNameRegistry.AddTemplate("Empty", null);
+				FieldNameRegistry.ExtraColumns = new List<string> { "SearchComposer", "SearchItem_Field_%|" };
+				string line = FieldNameRegistry.ToSettingsString();
+				FieldNameRegistry.FromSettingsString(line);
+				Assert.DoesNotContain("\n", line);
+				Assert.Equal(new[] { "a:b;c|d", "Empty" }, FieldNameRegistry.Templates.Keys);
+				Assert.Equal(new[] { "x,y", "題名" }, FieldNameRegistry.GetFieldNames("a:b;c|d"));
+				Assert.Empty(FieldNameRegistry.GetFieldNames("Empty"));
+				Assert.Equal(new[] { "SearchComposer", "SearchItem_Field_%|" }, FieldNameRegistry.ExtraColumns);
+			}
+			finally
+			{
+				FieldNameRegistry.FromSettingsString(before);
+			}
+		}
+
 		[Theory]
 		[InlineData("Series", false)]
 		[InlineData("SearchItem_Field_", false)]
@@ -159,11 +183,17 @@ namespace AlteNix.Tests
 		[InlineData("SearchItem_Field_Series", true)]
 		public void CustomFieldNameIsChecked(string name, bool valid)
 		{
+			int shown = 0;
 			using (NotesFieldNameControl control = new NotesFieldNameControl())
+			using (System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 200 })
 			{
+				// A refused name shows a message box: close it from its own modal loop.
+				closer.Tick += (s, e) => Application.OpenForms.Cast<Form>().ToList().ForEach(f => { shown++; f.Close(); });
+				closer.Start();
 				control.SetFieldName(name);
 				Assert.Equal(valid, control.ValidateFieldName());
 			}
+			Assert.Equal(valid, shown == 0);
 		}
 	}
 }
