@@ -183,16 +183,17 @@ namespace AlteNix
 			this.resultsGrid.ReadOnly = true;
 			this.resultsGrid.AllowUserToAddRows = false;
 			this.resultsGrid.RowHeadersVisible = false;
+			this.resultsGrid.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
 			this.searchPage.Controls.Add(this.resultsGrid);
 			this.searchPage.Controls.Add(this.searchBar);
 
 			// server page
 			this.portLabel.SetBounds(8, 10, 40, 20);
 			this.portLabel.Text = "Port:";
-			this.portBox.SetBounds(50, 8, 90, 22);
+			this.portBox.SetBounds(50, 8, 110, 22);
 			this.portBox.Minimum = 1;
 			this.portBox.Maximum = 65535;
-			this.setPortButton.SetBounds(146, 7, 90, 24);
+			this.setPortButton.SetBounds(166, 7, 90, 24);
 			this.setPortButton.Text = "Set port";
 			this.setPortButton.Click += this.setPortButton_Click;
 			this.addressLabel.SetBounds(250, 10, 300, 20);
@@ -377,8 +378,12 @@ namespace AlteNix
 			this.grid.ReloadPreservingState();
 		}
 
+		/// <summary>
+		/// The panel's paging asks its host to move it to the chosen page.
+		/// </summary>
 		private void imagesPanel_PageSelected(object sender, ItemSelectedArgs e)
 		{
+			this.imagesPanel.SetBookContext(e.GetItem());
 			if (e.GetItem() != null && e.GetItem().GetFile() != null)
 			{
 				this.SetStatus(this.library.GetAbsoluteFilePath(e.GetItem().GetFile()));
