@@ -23,7 +23,7 @@ namespace AlteNix
 		private ToolStripMenuItem bookMenu;
 		private ToolStripMenuItem renameBookItem;
 		private ToolStripMenuItem addTemplateItem;
-		private ToolStripComboBox templateBox;
+		private ToolStripMenuItem templateMenu;
 		private ToolStripMenuItem writeMetadataItem;
 		private ToolStripMenuItem readMetadataItem;
 		private ToolStripMenuItem cancelMetadataItem;
@@ -89,7 +89,7 @@ namespace AlteNix
 			this.bookMenu = new ToolStripMenuItem("&Book");
 			this.renameBookItem = new ToolStripMenuItem("&Rename book...", null, this.renameBookItem_Click);
 			this.addTemplateItem = new ToolStripMenuItem("&Add note template...", null, this.addTemplateItem_Click);
-			this.templateBox = new ToolStripComboBox();
+			this.templateMenu = new ToolStripMenuItem("Note &template");
 			this.writeMetadataItem = new ToolStripMenuItem("&Write notes metadata", null, (s, e) => this.StartMetadata(MetaNotesWorker.WorkMode.Write));
 			this.readMetadataItem = new ToolStripMenuItem("R&ead notes metadata", null, (s, e) => this.StartMetadata(MetaNotesWorker.WorkMode.Read));
 			this.cancelMetadataItem = new ToolStripMenuItem("&Cancel notes metadata", null, (s, e) => this.metaWorker?.Cancel());
@@ -138,10 +138,7 @@ namespace AlteNix
 
 			// menu
 			this.fileMenu.DropDownItems.AddRange(new ToolStripItem[] { this.openLibraryItem, this.exportItem, new ToolStripSeparator(), this.exitItem });
-			this.templateBox.DropDownStyle = ComboBoxStyle.DropDownList;
-			this.templateBox.ToolTipText = "Note template";
-			this.templateBox.SelectedIndexChanged += (s, e) => this.notesPanel.NotesText = this.templateBox.Text;
-			this.bookMenu.DropDownItems.AddRange(new ToolStripItem[] { this.renameBookItem, this.addTemplateItem, this.templateBox, new ToolStripSeparator(), this.writeMetadataItem, this.readMetadataItem, this.cancelMetadataItem });
+			this.bookMenu.DropDownItems.AddRange(new ToolStripItem[] { this.renameBookItem, this.addTemplateItem, this.templateMenu, new ToolStripSeparator(), this.writeMetadataItem, this.readMetadataItem, this.cancelMetadataItem });
 			this.searchMenu.DropDownItems.Add(this.columnsItem);
 			this.serverMenu.DropDownItems.AddRange(new ToolStripItem[] { this.startServerItem, this.stopServerItem, this.updateCacheItem, this.applyConditionsItem });
 			this.menu.Items.AddRange(new ToolStripItem[] { this.fileMenu, this.bookMenu, this.searchMenu, this.serverMenu });
@@ -437,15 +434,30 @@ namespace AlteNix
 				if (dialog.ShowDialog(this) == DialogResult.OK)
 				{
 					this.FillTemplates();
-					this.templateBox.SelectedItem = dialog.TemplateName;
+					this.SelectTemplate(dialog.TemplateName);
 				}
 			}
 		}
 
 		private void FillTemplates()
 		{
-			this.templateBox.Items.Clear();
-			this.templateBox.Items.AddRange(FieldNameRegistry.Templates.Keys.ToArray<object>());
+			this.templateMenu.DropDownItems.Clear();
+			foreach (string name in FieldNameRegistry.Templates.Keys)
+			{
+				this.templateMenu.DropDownItems.Add(new ToolStripMenuItem(name, null, (s, e) => this.SelectTemplate(((ToolStripItem)s).Text)) { Checked = name == this.notesPanel.NotesText });
+			}
+		}
+
+		/// <summary>
+		/// The notes panel inserts the field names of the chosen template.
+		/// </summary>
+		private void SelectTemplate(string name)
+		{
+			this.notesPanel.NotesText = name;
+			foreach (ToolStripMenuItem item in this.templateMenu.DropDownItems)
+			{
+				item.Checked = item.Text == name;
+			}
 		}
 
 		/// <summary>
@@ -463,7 +475,8 @@ namespace AlteNix
 			this.metaWorker.ItemProcessed += this.metaWorker_ItemProcessed;
 			this.metaWorker.Finished += (s, e) => this.BeginInvoke(new Action(() =>
 			{
-				this.SetStatus("Notes metadata done in " + DateFormatter.FormatDuration(this.metaWorker.Elapsed(), true));
+				AppController.LogMessage("Notes metadata done in " + DateFormatter.FormatDuration(this.metaWorker.Elapsed(), true) + ": "
+					+ string.Join(", ", this.metaWorker.Items.GroupBy(item => item.State).Select(group => group.Key + " " + group.Count())));
 				this.notesPanel.SetBookContext(null);
 				this.grid_ItemSelected(this, new ItemSelectedArgs(this.grid.GetCurrentItem()));
 			}));
@@ -473,9 +486,10 @@ namespace AlteNix
 		private void metaWorker_ItemProcessed(object sender, MetaNotesWorker.ItemProcessedEventArgs e)
 		{
 			MetaNotesItem item = e.Item();
-			this.SetStatus(e.Index() + "/" + e.Total() + " " + item.File.Key + ": " + item.State + " " + item.Message);
+			AppController.LogMessage(e.Index() + "/" + e.Total() + " " + item.File.Key + ": " + item.State + " " + item.Message);
 			if (item.Metadata != null)
 			{
+				AppController.LogMessage(item.File.Key + ": " + item.Number() + " tracks, " + item.Duration() + " s, " + item.Size() + " bytes");
 				AppController.SendFileMetadata(new DravoTia.CommonAdmin.FileMetadataResponse { key = item.File.Key, entryCount = item.Number(), duration = item.Duration(), size = item.Size() });
 			}
 		}
