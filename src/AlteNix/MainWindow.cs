@@ -303,20 +303,20 @@ namespace AlteNix
 		}
 
 		/// <summary>
-		/// Safe from any thread: the text is marshalled to the window's thread.
+		/// Safe from any thread: the action runs on the window's thread, and is dropped once the
+		/// window is gone.
 		/// </summary>
+		private void OnWindowThread(Action action)
+		{
+			if (!this.IsDisposed && this.IsHandleCreated)
+			{
+				this.BeginInvoke(action);
+			}
+		}
+
 		private void SetStatus(string text)
 		{
-			if (this.IsDisposed || !this.IsHandleCreated)
-			{
-				return;
-			}
-			if (this.InvokeRequired)
-			{
-				this.BeginInvoke(new Action<string>(this.SetStatus), text);
-				return;
-			}
-			this.statusLabel.Text = text;
+			this.OnWindowThread(() => this.statusLabel.Text = text);
 		}
 
 		private void ReportResult(bool done, string doneText, string failedText)
@@ -473,13 +473,13 @@ namespace AlteNix
 			this.notesPanel.SaveNotesToFile();
 			this.metaWorker = new MetaNotesWorker { Store = this.library };
 			this.metaWorker.ItemProcessed += this.metaWorker_ItemProcessed;
-			this.metaWorker.Finished += (s, e) => this.BeginInvoke(new Action(() =>
+			this.metaWorker.Finished += (s, e) => this.OnWindowThread(() =>
 			{
 				AppController.LogMessage("Notes metadata done in " + DateFormatter.FormatDuration(this.metaWorker.Elapsed(), true) + ": "
 					+ string.Join(", ", this.metaWorker.Items.GroupBy(item => item.State).Select(group => group.Key + " " + group.Count())));
 				this.notesPanel.SetBookContext(null);
 				this.grid_ItemSelected(this, new ItemSelectedArgs(this.grid.GetCurrentItem()));
-			}));
+			});
 			this.metaWorker.Start(this.library.Records.Values.Select(record => new MetaNotesItem { File = record }).ToList(), mode);
 		}
 
@@ -530,7 +530,7 @@ namespace AlteNix
 			this.resultsGrid.Rows.Clear();
 			this.scanJob = new ScanJob { Source = this.library };
 			this.scanJob.StatusChanged += (s, e) => this.SetStatus(e.GetText());
-			this.scanJob.Finished += (s, e) => this.BeginInvoke(new Action(() => this.ShowResults(folder)));
+			this.scanJob.Finished += (s, e) => this.OnWindowThread(() => this.ShowResults(folder));
 			this.scanJob.Start(this.queryBox.Text, false);
 		}
 
