@@ -193,7 +193,7 @@ namespace AlteNix
 			this.setPortButton.SetBounds(166, 7, 90, 24);
 			this.setPortButton.Text = "Set port";
 			this.setPortButton.Click += this.setPortButton_Click;
-			this.addressLabel.SetBounds(250, 10, 300, 20);
+			this.addressLabel.SetBounds(270, 10, 300, 20);
 			this.usersList.SetBounds(8, 40, 200, 300);
 			this.usersList.SelectedIndexChanged += this.usersList_SelectedIndexChanged;
 			int y = 40;
