@@ -28,7 +28,8 @@ namespace AlteNix.Tests
 				File.WriteAllText(Path.Combine(root, file), string.Empty);
 			}
 			AppController.Config = AppController.Config ?? new AppSettings();
-			AppEvents.FromSettingsString(string.Empty);
+			// No library from an earlier test is reopened when the window loads.
+			AppEvents.FromSettingsString("Primary=^Secondary=");
 			try
 			{
 				using (MainWindow window = new MainWindow())
