@@ -150,6 +150,7 @@ namespace AlteNix
 			this.librarySplit.Dock = DockStyle.Fill;
 			this.grid.Dock = DockStyle.Fill;
 			this.grid.AddItemSelectedHandler(this.grid_ItemSelected);
+			this.grid.StatusChanged += (s, e) => this.SetStatus(this.grid.StatusText);
 			this.urlPanel.Dock = DockStyle.Top;
 			this.imagesPanel.Dock = DockStyle.Bottom;
 			this.imagesPanel.Height = 260;
