@@ -46,7 +46,7 @@ namespace Support
 		/// </summary>
 		internal BookFile CreateNotesFile(string key)
 		{
-			BookFile file = new BookFile { Name = Path.Combine(key, "notes.txt"), Location = BookFile.BookLocation.Primary };
+			BookFile file = new BookFile { Name = Path.Combine(key, NotesFileName), Location = BookFile.BookLocation.Primary };
 			string path = GetAbsoluteFilePath(file);
 			try
 			{

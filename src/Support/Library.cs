@@ -19,6 +19,7 @@ namespace Support
 	{
 		private const string ScanPatterns = "*.mp3|*.m4a|*.m4b|*.ogg|*.flac|*.wav|*.jpg|*.png|*.m3u";
 		private const string PagePatterns = "*.jpg|*.png";
+		private const string NotesFileName = "notes.txt";
 		private const string LinkFileName = "link.url";
 		private const string CutPointsFileName = "cuts.txt";
 		private static readonly string[] AudioExtensions = { ".mp3", ".m4a", ".m4b", ".ogg", ".flac", ".wav" };
@@ -89,7 +90,7 @@ namespace Support
 				record.Files.Sort((a, b) => a.Location != b.Location ? a.Location.CompareTo(b.Location) : string.CompareOrdinal(a.Name, b.Name));
 				record.MainFile = record.Files.FirstOrDefault(f => f.Location == BookFile.BookLocation.Primary);
 				record.AltFile = record.Files.FirstOrDefault(f => f.Location != BookFile.BookLocation.Primary);
-				record.NotesFilePath = FindBookFolderFile(record.Key, "notes.txt");
+				record.NotesFilePath = FindBookFolderFile(record.Key, NotesFileName);
 				record.UrlFile = FindBookFolderFile(record.Key, LinkFileName);
 			}
 
