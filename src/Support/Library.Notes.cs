@@ -7,7 +7,7 @@ namespace Support
 	{
 		/// <summary>
 		/// Metadata of the book's tracks: EntryCount is the track count; with doImport also the total duration
-		/// (seconds, read with TagLib) and size (bytes). Null when the book is unknown or the import was cancelled.
+		/// (seconds, read with TagLib) and size (bytes). Null when the book is unknown, a track can't be read or the import was cancelled.
 		/// </summary>
 		internal ImportResult ImportNotes(string key, out bool cancelled, bool doImport, Func<bool> isCancelled)
 		{
@@ -30,10 +30,18 @@ namespace Support
 						return null;
 					}
 					string path = GetAbsoluteFilePath(track);
-					result.yg += new FileInfo(path).Length;
-					using (TagLib.File file = TagLib.File.Create(path))
+					try
 					{
-						duration += file.Properties.Duration;
+						result.yg += new FileInfo(path).Length;
+						using (TagLib.File file = TagLib.File.Create(path))
+						{
+							duration += file.Properties.Duration;
+						}
+					}
+					catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is TagLib.CorruptFileException || ex is TagLib.UnsupportedFormatException)
+					{
+						// A track that can't be read fails the whole import.
+						return null;
 					}
 				}
 				result.yf = (long)Math.Round(duration.TotalSeconds);

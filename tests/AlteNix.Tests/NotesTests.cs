@@ -11,8 +11,8 @@ using Xunit;
 
 namespace AlteNix.Tests
 {
-	// Temp library: book Shelf/Tale (tracks of 2 s and 3 s, notes file) and book Shelf/Bad (one
-	// track, a folder where its notes file belongs).
+	// Temp library: book Shelf/Tale (tracks of 2 s and 3 s, notes file), book Shelf/Bad (one
+	// track, a folder where its notes file belongs) and book Shelf/Empty (one 0-byte track).
 	public class NotesTests : IDisposable
 	{
 		private static readonly string NL = Environment.NewLine;
@@ -25,6 +25,7 @@ namespace AlteNix.Tests
 			Directory.CreateDirectory(Path.Combine(root, "Shelf", "Bad", "notes.txt"));
 			taleSize = Wav("Shelf/Tale - 01.wav", 2) + Wav("Shelf/Tale - 02.wav", 3);
 			Wav("Shelf/Bad.wav", 1);
+			File.WriteAllBytes(Path.Combine(root, "Shelf", "Empty - 01.wav"), new byte[0]);
 		}
 
 		public void Dispose()
@@ -79,21 +80,21 @@ namespace AlteNix.Tests
 
 		// J13: Write imports count, duration and size of the tracks into the notes (the notes
 		// file is created), Read gets them back, a second Write changes nothing; a folder in
-		// place of the notes file makes that book an Error.
+		// place of the notes file or an unreadable track makes that book an Error.
 		[Fact]
 		public void MetaNotesWorkerWritesAndReadsMetadata()
 		{
 			var library = Load();
 			var worker = new MetaNotesWorker { Store = library };
 			var written = Run(worker, library, MetaNotesWorker.WorkMode.Write);
-			Assert.Equal(new[] { MetaNotesOperationState.Error, MetaNotesOperationState.Updated }, written.Select(i => i.State).ToArray());
+			Assert.Equal(new[] { MetaNotesOperationState.Error, MetaNotesOperationState.Error, MetaNotesOperationState.Updated }, written.Select(i => i.State).ToArray());
 			Assert.Equal("[Track count] 2" + NL + "[Duration] 0:00:05" + NL + "[Size] " + taleSize, NotesText());
 
-			var read = Run(worker, library, MetaNotesWorker.WorkMode.Read)[1];
+			var read = Run(worker, library, MetaNotesWorker.WorkMode.Read)[2];
 			Assert.Equal(MetaNotesOperationState.FromNotes, read.State);
 			Assert.Equal(new long[] { 2, 5, taleSize }, new[] { read.Number(), read.Duration(), read.Size() });
 
-			Assert.Equal(MetaNotesOperationState.NoChange, Run(worker, library, MetaNotesWorker.WorkMode.Write)[1].State);
+			Assert.Equal(MetaNotesOperationState.NoChange, Run(worker, library, MetaNotesWorker.WorkMode.Write)[2].State);
 		}
 
 		// Text before the first caption stays first; a caption line's rest and the following
