@@ -518,8 +518,8 @@ namespace AlteNix
 		}
 
 		/// <summary>
-		/// Runs the query in the background. With "Search all" unchecked only books under the typed
-		/// folder are listed.
+		/// Runs the query in the background. With "Search all" unchecked only books in the typed
+		/// folder and its subfolders are listed.
 		/// </summary>
 		private void RunSearch()
 		{
@@ -539,7 +539,7 @@ namespace AlteNix
 		{
 			foreach (ColumnCatalog match in this.scanJob.GetMatches())
 			{
-				if (string.IsNullOrEmpty(folder) || match.Record.Key.StartsWith(folder, StringComparison.OrdinalIgnoreCase))
+				if (string.IsNullOrEmpty(folder) || match.Record.Key.StartsWith(folder + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
 				{
 					List<object> values = new List<object> { match.Record.Key };
 					values.AddRange(FieldNameRegistry.ExtraColumns.Select(column => match.GetColumnValue(column)));

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Support;
 using Xunit;
@@ -15,21 +17,32 @@ namespace AlteNix.Tests
 			return parent.Controls.OfType<T>().Concat(parent.Controls.Cast<Control>().Select(Find<T>)).FirstOrDefault(c => c != null);
 		}
 
+		private static T Field<T>(MainWindow window, string name)
+		{
+			return (T)typeof(MainWindow).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
+		}
+
+		// A temp library of empty tracks; no library from an earlier test is reopened when the
+		// window loads.
+		private static string MakeLibrary(params string[] files)
+		{
+			string root = Path.Combine(Path.GetTempPath(), "AlteNixWindow" + Guid.NewGuid().ToString("N"));
+			foreach (string file in files)
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(root, file)));
+				File.WriteAllText(Path.Combine(root, file), string.Empty);
+			}
+			AppController.Config = AppController.Config ?? new AppSettings();
+			AppEvents.FromSettingsString("Primary=^Secondary=");
+			return root;
+		}
+
 		// J5 through the window: opening a library fills the grid, and selecting a book feeds the
 		// notes, link and images panels.
 		[Fact]
 		public void OpenedLibraryFillsGridAndFeedsPanels()
 		{
-			string root = Path.Combine(Path.GetTempPath(), "AlteNixWindow" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(Path.Combine(root, "Fiction"));
-			Directory.CreateDirectory(Path.Combine(root, "Poetry"));
-			foreach (string file in new[] { "Fiction/Old Tales - 01.mp3", "Fiction/Old Tales - 02.mp3", "Poetry/Verses.mp3" })
-			{
-				File.WriteAllText(Path.Combine(root, file), string.Empty);
-			}
-			AppController.Config = AppController.Config ?? new AppSettings();
-			// No library from an earlier test is reopened when the window loads.
-			AppEvents.FromSettingsString("Primary=^Secondary=");
+			string root = MakeLibrary("Fiction/Old Tales - 01.mp3", "Fiction/Old Tales - 02.mp3", "Poetry/Verses.mp3");
 			try
 			{
 				using (MainWindow window = new MainWindow())
@@ -42,6 +55,42 @@ namespace AlteNix.Tests
 					Assert.Equal("Poetry" + Path.DirectorySeparatorChar + "Verses", Find<BookDetailsNotesControl>(window).GetBookContext().GetRecord().Key);
 					Assert.Same(grid.GetCurrentItem(), Find<BookDetailsUrlControl>(window).GetBookContext());
 					Assert.Equal("Verses.mp3", Find<BookDetailsImagesControl>(window).GetBookContext().GetRecord().MainFile.Name.Split(Path.DirectorySeparatorChar).Last());
+					window.Close();
+				}
+			}
+			finally
+			{
+				Directory.Delete(root, true);
+			}
+		}
+
+		// J11 through the window: with "Search all" unchecked only the books in the chosen folder
+		// and its subfolders are listed, not those of a folder whose name starts the same.
+		[Fact]
+		public void SearchInAFolderListsOnlyItsBooks()
+		{
+			string root = MakeLibrary("Crime/Book A.mp3", "Crime/Deep/Book B.mp3", "Crime Novels/Book C.mp3");
+			try
+			{
+				using (MainWindow window = new MainWindow())
+				{
+					window.Show();
+					window.OpenLibrary(root, null);
+					FolderCheckStateControl folders = Find<FolderCheckStateControl>(window);
+					folders.SetCheckState(CheckState.Unchecked);
+					Find<CueTextBox>(folders).Text = "Crime";
+					Field<TextBox>(window, "queryBox").Text = "Book";
+					// The search button is on a tab not shown, so its handler is called directly.
+					typeof(MainWindow).GetMethod("RunSearch", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(window, null);
+					DataGridView results = Field<DataGridView>(window, "resultsGrid");
+					for (int i = 0; i < 1000 && results.RowCount == 0; i++)
+					{
+						Application.DoEvents();
+						Thread.Sleep(10);
+					}
+					string separator = Path.DirectorySeparatorChar.ToString();
+					Assert.Equal(new[] { "Crime" + separator + "Book A", "Crime" + separator + "Deep" + separator + "Book B" },
+						results.Rows.Cast<DataGridViewRow>().Select(row => (string)row.Cells[0].Value).OrderBy(key => key).ToArray());
 					window.Close();
 				}
 			}
