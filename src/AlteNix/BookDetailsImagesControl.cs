@@ -190,9 +190,9 @@ namespace AlteNix
             // Set tool bar status
             CollectionHelpers.SetEnabled(Delivery_Item_Exists(), m_btnRedoCrop, m_btnClearRotate, m_btnRedoRotate, m_btnCapture);
             CollectionHelpers.SetEnabled(GetBookContext() != null, m_btnClearCrop);
-            // Insert needs fewer than four audio chapters, and also an audio directory unless the
-            // count is zero. A record with no audio chapters enables it even without a directory.
-            CollectionHelpers.SetEnabled(GetBookContext() != null && GetBookContext().GetRecord().GetFileCount() < 4 && (!string.IsNullOrEmpty(PrimaryBookStorage.sAudioDirectory) || GetBookContext().GetRecord().GetFileCount() == 0), m_btnInsert);
+            // Insert needs fewer than four images to page through (cover, then pages), and also an
+            // audio directory unless the count is zero.
+            CollectionHelpers.SetEnabled(GetBookContext() != null && GetBookContext().GetRoot().Audio_Page_Count() < 4 && (!string.IsNullOrEmpty(PrimaryBookStorage.sAudioDirectory) || GetBookContext().GetRoot().Audio_Page_Count() == 0), m_btnInsert);
 
             // All are disabled first, so that without a chapter none stays enabled from an earlier
             // node.
@@ -394,9 +394,9 @@ namespace AlteNix
             if (GetBookContext() != null)
             {
                 int iCurrentVoiceCount = Get_Item_Index();
-                int iFileCount = GetBookContext().GetRecord().GetFileCount();
+                int iFileCount = GetBookContext().GetRoot().Audio_Page_Count();
 
-                // The bound comes from the record's Audio_Chapter_Count. With 3 files, indexes 0
+                // The bound is the panel's own item count (cover, then pages). With 3 files, indexes 0
                 // and 1 can swap forward and the last one beeps.
                 if (iCurrentVoiceCount >= 0 && iCurrentVoiceCount < iFileCount - 1)
                 {

@@ -159,6 +159,8 @@ namespace AlteNix
 			this.imagesPanel.AddNodeActivated(this.imagesPanel_PageActivated);
 			this.notesPanel.Dock = DockStyle.Fill;
 			this.notesPanel.CreateNoteFields();
+			// The panels start in their no-book state until a book is chosen.
+			this.grid_ItemSelected(this.grid, new ItemSelectedArgs(null));
 			this.librarySplit.Panel1.Controls.Add(this.grid);
 			this.librarySplit.Panel2.Controls.Add(this.notesPanel);
 			this.librarySplit.Panel2.Controls.Add(this.imagesPanel);

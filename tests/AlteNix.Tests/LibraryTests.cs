@@ -152,9 +152,12 @@ namespace AlteNix.Tests
 			}
 		}
 
+		// J8: the panel pages through cover and pages whatever the track count (five here): Insert
+		// is enabled below four images, and swap-forward does nothing on the last page.
 		[Fact]
 		public void SwapForwardExchangesCoverAndFirstPageAndSelectsThePage()
 		{
+			Touch(primary, "Fiction/Old - 03.mp3", "Fiction/Old - 04.mp3");
 			Library library = Open();
 			BookRootNode node = library.GetImagesNode(library.FindBook(Old));
 			string cover = library.GetAbsoluteFilePath(node.GetFile());
@@ -165,6 +168,9 @@ namespace AlteNix.Tests
 			{
 				panel.AddImageChanged(new EventHandler<ItemSelectedArgs>((s, e) => selected = e.GetItem()));
 				panel.SetBookContext(node);
+				Assert.True(Field<Button>(panel, "m_btnInsert").Enabled);
+				Call(panel, "SwapForward_Click");
+				panel.SetBookContext(selected);
 				Call(panel, "SwapForward_Click");
 			}
 			Assert.Equal(pageBytes, File.ReadAllBytes(cover));

@@ -37,8 +37,9 @@ namespace AlteNix.Tests
 			return root;
 		}
 
-		// J5 through the window: opening a library fills the grid, and selecting a book feeds the
-		// notes, link and images panels.
+		// J5 through the window: the panels start with no book (no notes, link box disabled),
+		// opening a library fills the grid, and selecting a book feeds the notes, link and images
+		// panels.
 		[Fact]
 		public void OpenedLibraryFillsGridAndFeedsPanels()
 		{
@@ -48,6 +49,8 @@ namespace AlteNix.Tests
 				using (MainWindow window = new MainWindow())
 				{
 					window.Show();
+					Assert.False(Find<NotesFieldValueControl>(Find<BookDetailsNotesControl>(window)).Visible);
+					Assert.False(Find<TextBox>(Find<BookDetailsUrlControl>(window)).Enabled);
 					window.OpenLibrary(root, null);
 					BookDetailsGridView grid = Find<BookDetailsGridView>(window);
 					Assert.Equal(4, grid.RowCount);
