@@ -3,8 +3,10 @@
 // 127.0.0.1 (port 47100, or the first argument), reads one command text per connection (the
 // key=value lines of DravoTia.CommonAdmin.Command / FileMetadataResponse .ToConfigString()) and
 // answers "OK" or "ERROR <reason>" on the first line, followed by the payload (GetUsers: one
-// AlteNix User line per user). State is kept in memory only: a file in the working folder (the
-// runtime folder) would change the folder hash AlteNix checks at start and make it unpack again.
+// AlteNix User line per user). The accounts are kept in ServerAccounts.txt in AlteNix's data
+// folder, beside (not in) the runtime folder, whose hash AlteNix checks at start: one User line per
+// account, read at start and rewritten after each change. Sections of a line that no admin command
+// carries (bookmarks among them) stay on it. Everything else is kept in memory only.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,7 +33,12 @@ namespace LibraryServer
 			internal string DocBasePath;
 			internal bool ShowBookDetails;
 			internal bool Enabled;
+			/// <summary>Sections of the User line that no admin command carries, as they were.</summary>
+			internal List<string> Others = new List<string>();
 		}
+
+		/// <summary>The data folder is the parent of the runtime folder this program runs from.</summary>
+		private static readonly string accountsFile = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(typeof(Server).Assembly.Location)), "ServerAccounts.txt");
 
 		private static readonly List<Account> accounts = new List<Account>();
 
@@ -50,6 +57,7 @@ namespace LibraryServer
 		private static int Main(string[] args)
 		{
 			int port = args.Length > 0 ? int.Parse(args[0]) : DefaultAdminPort;
+			LoadAccounts();
 			TcpListener listener = new TcpListener(IPAddress.Loopback, port);
 			listener.Start();
 			while (!stopping)
@@ -73,6 +81,49 @@ namespace LibraryServer
 			}
 			listener.Stop();
 			return 0;
+		}
+
+		/// <summary>
+		/// Reads the accounts file's User lines: the fields the admin commands carry, and every other
+		/// section kept as it is.
+		/// </summary>
+		private static void LoadAccounts()
+		{
+			if (!File.Exists(accountsFile))
+			{
+				return;
+			}
+			foreach (string line in File.ReadAllLines(accountsFile))
+			{
+				if (line.Length == 0)
+				{
+					continue;
+				}
+				Account account = new Account();
+				foreach (string section in line.Split('^'))
+				{
+					int at = section.IndexOf('=');
+					string value = at > 0 ? section.Substring(at + 1) : string.Empty;
+					switch (at > 0 ? section.Substring(0, at) : string.Empty)
+					{
+						case "Name": account.Name = value; break;
+						case "Password": account.Password = value; break;
+						case "DefaultAudioBasePath": account.DefaultAudioBasePath = value; break;
+						case "DocBasePath": account.DocBasePath = value; break;
+						case "Enabled": account.Enabled = bool.Parse(value); break;
+						case "ShowBookDetails": account.ShowBookDetails = bool.Parse(value); break;
+						case "Id": account.Id = value; nextId = Math.Max(nextId, int.Parse(value) + 1); break;
+						default: account.Others.Add(section); break;
+					}
+				}
+				accounts.Add(account);
+			}
+		}
+
+		private static string SaveAccounts()
+		{
+			File.WriteAllLines(accountsFile, accounts.ConvertAll(UserLine));
+			return "OK";
 		}
 
 		/// <summary>Splits each line at its first '='.</summary>
@@ -125,7 +176,7 @@ namespace LibraryServer
 					account = new Account { Id = (nextId++).ToString() };
 					Fill(account, pairs);
 					accounts.Add(account);
-					return "OK";
+					return SaveAccounts();
 				case "EditUser":
 					account = accounts.Find(a => a.Id == Value(pairs, "userId"));
 					if (account == null)
@@ -138,7 +189,7 @@ namespace LibraryServer
 						return "ERROR user exists: " + name;
 					}
 					Fill(account, pairs);
-					return "OK";
+					return SaveAccounts();
 				case "RemoveUser":
 					account = FindByName(name);
 					if (account == null)
@@ -146,7 +197,7 @@ namespace LibraryServer
 						return "ERROR no user " + name;
 					}
 					accounts.Remove(account);
-					return "OK";
+					return SaveAccounts();
 				case "SetPort":
 					libraryPort = int.Parse(Value(pairs, "serverPort"));
 					return "OK";
@@ -192,7 +243,8 @@ namespace LibraryServer
 				+ "^DocBasePath=" + a.DocBasePath
 				+ "^Enabled=" + a.Enabled.ToString()
 				+ "^ShowBookDetails=" + a.ShowBookDetails.ToString()
-				+ "^Id=" + a.Id;
+				+ "^Id=" + a.Id
+				+ string.Concat(a.Others.ConvertAll(section => "^" + section));
 		}
 	}
 }
