@@ -441,7 +441,7 @@ namespace App2
 		internal static string dwi() { return "Rename"; }
 
 		// MetaNotesWorker: result messages (dkr above closes fjb) and the three metadata note captions.
-		internal static string fjb() { return "No book found for \""; }
+		internal static string fjb() { return "No track metadata could be read for \""; }
 		internal static string fjc() { return "Nothing to write for \""; }
 		internal static string fjd() { return "\": no tracks or no duration."; }
 		internal static string fje() { return "The notes file could not be created for \""; }
