@@ -86,6 +86,8 @@ namespace AlteNix
         // Displays the chosen image from the delivery page in pctImage
         private void Refresh_Image()
         {
+            // The image shown before is disposed once another one (or none) replaces it.
+            System.Drawing.Image previousImage = pctImage.Image;
             if (Delivery_Item_Exists())
             {
                 string sFile = GetAbsoluteFilePath(GetBookContext().GetFile());
@@ -93,11 +95,10 @@ namespace AlteNix
                 // below clears it.
                 try
                 {
-                    // Construct memory image, dump file, so not locked.
-                    using (MemoryStream msImageFile = new MemoryStream(File.ReadAllBytes(sFile)))
-                    {
-                        pctImage.Image = System.Drawing.Image.FromStream(msImageFile);
-                    }
+                    // Construct memory image, dump file, so not locked. The stream stays open for
+                    // the image's lifetime, as GDI+ may read it again.
+                    MemoryStream msImageFile = new MemoryStream(File.ReadAllBytes(sFile));
+                    pctImage.Image = System.Drawing.Image.FromStream(msImageFile);
                 }
                 catch (Exception ex)
                 {
@@ -108,6 +109,10 @@ namespace AlteNix
             else
             {
                 pctImage.Image = null;
+            }
+            if (previousImage != null && previousImage != pctImage.Image)
+            {
+                previousImage.Dispose();
             }
         }
         /// <summary>

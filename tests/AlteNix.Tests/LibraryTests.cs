@@ -168,10 +168,13 @@ namespace AlteNix.Tests
 			{
 				panel.AddImageChanged(new EventHandler<ItemSelectedArgs>((s, e) => selected = e.GetItem()));
 				panel.SetBookContext(node);
+				Image coverImage = Field<PictureBox>(panel, "pctImage").Image;
 				Assert.True(Field<Button>(panel, "m_btnInsert").Enabled);
 				Call(panel, "SwapForward_Click");
 				panel.SetBookContext(selected);
 				Call(panel, "SwapForward_Click");
+				// The image the page replaced is disposed, not left to the finalizer.
+				Assert.Throws<ArgumentException>(() => coverImage.Width);
 			}
 			Assert.Equal(pageBytes, File.ReadAllBytes(cover));
 			Assert.Equal(coverBytes, File.ReadAllBytes(page));
