@@ -96,7 +96,7 @@ namespace AlteNix
 				{
 					NotesControlsContainer.KeyBoardScrolling = true;
 					// calc the needed scroll position
-					NotesControlsContainer.VerticalScroll.Value = NotesControlsContainer.VerticalScroll.Value + Math.Min(NotesControlsContainer.VerticalScroll.Maximum, clientPoint.Y - NotesControlsContainer.ClientRectangle.Height + Font.Height + 1);
+					NotesControlsContainer.VerticalScroll.Value = Math.Max(0, Math.Min(NotesControlsContainer.VerticalScroll.Maximum, NotesControlsContainer.VerticalScroll.Value + clientPoint.Y - NotesControlsContainer.ClientRectangle.Height + Font.Height + 1));
 					NotesControlsContainer.PerformLayout();
 					NotesControlsContainer.KeyBoardScrolling = false;
 				}

@@ -182,7 +182,7 @@ namespace AlteNix
           int newHeight = GetPixels(txtFieldNameText, n);
 
           // Title height plus text height plus the notes box border plus 2 pixels, e.g. a 20 px
-          // title, 50 px of text and 4 px of border give 70.
+          // title, 44 px of text and 4 px of border give 70.
           Height = lblNotesText.Height + newHeight + extraY + 2;
         }
 
@@ -207,7 +207,7 @@ namespace AlteNix
 
     /// <summary>
     /// The first line takes the font family's em height and each further line its line spacing, all
-    /// in design units. The sum is then scaled by the font's pixel height per em.
+    /// in design units. The sum is then scaled by the font's pixel line height per line spacing.
     /// </summary>
     private static int GetPixels(TextBox tbc, int numlines)
     {
@@ -220,8 +220,8 @@ namespace AlteNix
       if (numlines > 1)
         height += (numlines - 1) * spacing;
       // e.g. em 2048, spacing 2355, 3 lines: 2048 + 2 × 2355 = 6758 units; at a 15 px font height
-      // 6758 × 15 / 2048 ≈ 49.5, rounded up to 50.
-      height = (float)(Math.Ceiling((height * f.GetHeight()) / emSize));
+      // 6758 × 15 / 2355 ≈ 43.04, rounded up to 44.
+      height = (float)(Math.Ceiling((height * f.GetHeight()) / spacing));
       return (int)height;
     }
 

@@ -20,8 +20,12 @@ namespace Support
         if ((ScrollBars == ScrollBars.None) && (Parent != null))
         {
           m.HWnd = Parent.Handle;
+          Parent.WindowTarget.OnMessage(ref m);
         }
-        base.WndProc(ref m);
+        else
+        {
+          base.WndProc(ref m);
+        }
       }
       else 
       {
@@ -48,7 +52,9 @@ namespace Support
         int caretPos = atTop?SelectionStart:
                                        SelectionStart + SelectionLength;
         int lineIdx = GetLineFromCharIndex(caretPos);
-        int maxLines = GetLineFromCharIndex(Text.Length - 1);
+        // The position after the last character lies on the last line, also when the text
+        // ends with a line break.
+        int maxLines = GetLineFromCharIndex(Text.Length);
         // keyData matches only plain Up or Down, so Shift or Ctrl combinations never send the
         // sequence. The key still reaches the base handler after SendKeys queues the sequence.
         if (atTop && (lineIdx == 0))

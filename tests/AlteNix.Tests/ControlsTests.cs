@@ -77,6 +77,44 @@ namespace AlteNix.Tests
 			}
 		}
 
+		private static T Field<T>(object owner, string name)
+		{
+			return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+		}
+
+		// J6: a note's text box grows by one line height per line, not by the line spacing
+		// scaled per em (which makes every note too tall).
+		[Fact]
+		public void NoteFieldGrowsByOneLineHeightPerLine()
+		{
+			using (var field = new NotesFieldValueControl())
+			{
+				field.Notes = "x";
+				field.ResizeToContent();
+				int oneLine = field.Height;
+				field.Notes = "x" + string.Concat(Enumerable.Repeat(Environment.NewLine + "x", 10));
+				field.ResizeToContent();
+				float lineHeight = Field<TextBox>(field, "txtFieldNameText").Font.GetHeight();
+				Assert.InRange(field.Height - oneLine, 10 * lineHeight - 1, 10 * lineHeight + 1);
+			}
+		}
+
+		// A wheel over a note's text box (no scroll bars) is handled by the box's parent, which
+		// passes it on towards the scrolling notes panel.
+		[Fact]
+		public void WheelOverANoteTextGoesToItsParent()
+		{
+			using (var field = new NotesFieldValueControl())
+			{
+				TextBox text = Field<TextBox>(field, "txtFieldNameText");
+				bool parentGotWheel = false;
+				text.Parent.MouseWheel += (s, e) => parentGotWheel = true;
+				Message wheel = Message.Create(text.Handle, 0x20A, new IntPtr(-120 << 16), IntPtr.Zero);
+				text.WindowTarget.OnMessage(ref wheel);
+				Assert.True(parentGotWheel);
+			}
+		}
+
 		// The dialogs fix their height with MinimumSize = MaximumSize; scaling for a larger font
 		// must scale those limits too, or the dialog stays clipped at its designer size.
 		[Fact]

@@ -168,6 +168,30 @@ namespace AlteNix.Tests
 			}
 		}
 
+		// J6: bringing the caret into view keeps the notes panel's scroll position in its range,
+		// for a caret far below the already scrolled panel and for one above it.
+		[Fact]
+		public void NotesPanelScrollsTheCaretIntoViewWithinItsRange()
+		{
+			var library = Load(string.Concat(Enumerable.Range(0, 12).Select(i => "[N" + i + "] one" + NL + "two" + NL)));
+			using (var form = new Form { Size = new System.Drawing.Size(300, 300) })
+			{
+				var panel = new BookDetailsNotesControl { PrimaryBookStorage = library, Dock = DockStyle.Fill };
+				form.Controls.Add(panel);
+				panel.CreateNoteFields();
+				BookRecord record = library.FindBook(Tale);
+				panel.SetBookContext(new BookRootNode(record, record.MainFile));
+				form.Show();
+				var container = (NotesScrollPanel)typeof(BookDetailsNotesControl).GetField("NotesControlsContainer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
+				MethodInfo bringIntoView = typeof(BookDetailsNotesControl).GetMethod("field_OnSubControlEnter", BindingFlags.Instance | BindingFlags.NonPublic);
+				container.VerticalScroll.Value = 20;
+				bringIntoView.Invoke(panel, new object[] { null, new NotesFieldValueControl.CaretEventArgs(container.PointToScreen(new System.Drawing.Point(0, 10000)), true) });
+				Assert.Equal(container.VerticalScroll.Maximum, container.VerticalScroll.Value);
+				bringIntoView.Invoke(panel, new object[] { null, new NotesFieldValueControl.CaretEventArgs(container.PointToScreen(new System.Drawing.Point(0, -10000)), true) });
+				Assert.Equal(0, container.VerticalScroll.Value);
+			}
+		}
+
 		// J10: OK refuses an empty or an existing name (the dialog stays open, the registry keeps
 		// the old template) and registers a new one.
 		[Fact]
