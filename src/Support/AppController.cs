@@ -785,7 +785,7 @@ namespace Support
 		{
 			foreach (User current in AppController.Users.Values)
 			{
-				if (current.Id == userName)
+				if (current.GetName() == userName)
 				{
 					User result = current;
 					return result;

@@ -53,6 +53,7 @@ namespace AlteNix.Tests
 				Assert.False(AppController.RemoveUser(""));
 				Assert.Equal(new[] { "alice", "bob" }, ListUsers());
 				User alice = AppController.Users["alice"];
+				Assert.Same(alice, AppController.FindUserByName("alice"));
 				Assert.Equal(new object[] { "p=w^1", "/audio", "/docs", true, false },
 					new object[] { alice.GetPassword(), alice.GetDefaultAudioBasePath(), alice.GetDocBasePath(), alice.ShowBookDetails, alice.Enabled });
 
