@@ -784,8 +784,10 @@ namespace AlteNix
 		/// </summary>
 		private void SortItems<T0>(Func<BookNode, T0> keySelector)
 		{
+			// Sorted under the lock on the records collection, as BuildItemList does.
 			if (library != null)
-				items = BookNode.SortRecords(library.Records.Values, keySelector, !sortParams.Ascending);
+				lock (library.Records)
+					items = BookNode.SortRecords(library.Records.Values, keySelector, !sortParams.Ascending);
 		}
 
 		internal void DetachLibraryEvents()

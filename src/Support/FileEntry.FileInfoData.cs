@@ -152,6 +152,7 @@ namespace Support {
                         fileList.Add(fileInfo);
                         hashtable[fileInfo.FullName] = fileInfo;
                     }
+                    fileInfoEnumerator.Dispose();
                     continue;
                 }
                 while (fileInfoEnumerator.MoveNext()) { // 後續 patterns
@@ -161,6 +162,7 @@ namespace Support {
                         hashtable[fileInfo.FullName] = fileInfo;
                     }
                 }
+                fileInfoEnumerator.Dispose();
             }
             return fileList;
         }
