@@ -40,7 +40,7 @@ namespace AlteNix {
         /// </summary>
         internal void SubscribeToChanges() {
             this.RefreshAutoCompleteSource();
-            FieldNameRegistry.cql(this.FieldNameRegistry_Changed);
+            FieldNameRegistry.AddChangedHandler(this.FieldNameRegistry_Changed);
         }
 
         private void FieldNameRegistry_Changed(object sender, EventArgs e) {
@@ -48,7 +48,7 @@ namespace AlteNix {
         }
 
         internal void UnsubscribeFromChanges() {
-            FieldNameRegistry.cqm(this.FieldNameRegistry_Changed);
+            FieldNameRegistry.RemoveChangedHandler(this.FieldNameRegistry_Changed);
         }
 
         /// <summary>
@@ -59,9 +59,9 @@ namespace AlteNix {
             this.cueTextBox.AutoCompleteSource = AutoCompleteSource.CustomSource;
             this.cueTextBox.AutoCompleteMode = AutoCompleteMode.Suggest;
             this.cueTextBox.AutoCompleteCustomSource = new AutoCompleteStringCollection();
-            foreach (var checkBoxButKey in FieldNameRegistry.Templates.Keys) {
-                var s3 = FieldNameRegistry.Templates[checkBoxButKey];
-                foreach (var item in s3) {
+            foreach (var templateName in FieldNameRegistry.Templates.Keys) {
+                var fieldNames = FieldNameRegistry.Templates[templateName];
+                foreach (var item in fieldNames) {
                     this.cueTextBox.AutoCompleteCustomSource.Add(App2.UiStrings.dwj() + item);
                 }
             }
@@ -75,13 +75,13 @@ namespace AlteNix {
         internal Boolean ValidateFieldName() {
             var parameterName = this.cueTextBox.Text;
             var error = String.Empty;
-            var par__ = App2.UiStrings.dwj();
-            var parameterNamePrefixLength = par__.Length;
-            if (FolderHasher.cof(parameterName, true, new String[] { par__ }) < 0) {
-                error = App2.UiStrings.dwk() + par__ + App2.UiStrings.dpr();
+            var parameterNamePrefix = App2.UiStrings.dwj();
+            var parameterNamePrefixLength = parameterNamePrefix.Length;
+            if (FolderHasher.FindPrefix(parameterName, true, new String[] { parameterNamePrefix }) < 0) {
+                error = App2.UiStrings.dwk() + parameterNamePrefix + App2.UiStrings.dpr();
             } else if (parameterName.Length == parameterNamePrefixLength) {
                 error = App2.UiStrings.dwl();
-            } else if (FolderHasher.cof(parameterName.Substring(parameterNamePrefixLength), new Char[] { '$', '[', ']', '.', '(', ')' })) {
+            } else if (FolderHasher.ContainsAny(parameterName.Substring(parameterNamePrefixLength), new Char[] { '$', '[', ']', '.', '(', ')' })) {
                 error = App2.UiStrings.dwm();
             }
             var result = String.IsNullOrEmpty(error);

@@ -72,8 +72,8 @@ namespace Cryptography {
                 item.Message = App2.UiStrings.fjb()+item.File.Key+App2.UiStrings.dkr();
             }
             else {
-                // A zero ye or yf counts as nothing to write, and the notes file is not touched.
-                if (result.ye==0 || result.yf==0) {
+                // A zero EntryCount or TotalSeconds counts as nothing to write, and the notes file is not touched.
+                if (result.EntryCount==0 || result.TotalSeconds==0) {
                     item.State = MetaNotesOperationState.NoChange;
                     item.Message = App2.UiStrings.fjc()+item.File.Key+App2.UiStrings.fjd();
                 }
@@ -91,9 +91,9 @@ namespace Cryptography {
                         string notesPath = Store.GetAbsoluteFilePath(item.File.NotesFilePath);
                         try {
                             Support.NotesDocument notes = new Support.NotesDocument(System.IO.File.ReadAllText(notesPath).Trim());
-                            // yb(result) reports whether the notes changed, and the file is
+                            // SetMetadataNotes(result) reports whether the notes changed, and the file is
                             // rewritten only then. Encoding.UTF8 writes a byte order mark.
-                            if (notes.yb(result)) {
+                            if (notes.SetMetadataNotes(result)) {
                                 System.IO.File.WriteAllText(notesPath, notes.GetTextToWrite(), System.Text.Encoding.UTF8);
                                 item.State = MetaNotesOperationState.Updated;
                             }
@@ -120,17 +120,17 @@ namespace Cryptography {
                     // blank keep their defaults, and a parse failure leaves a partly filled result
                     // with state Error.
                     item.Metadata = new Support.ImportResult();
-                    string value = notes.yb(App2.UiStrings.dsr());
+                    string value = notes.GetNoteValue(App2.UiStrings.dsr());
                     if (!string.IsNullOrWhiteSpace(value)) {
-                        item.Metadata.ye = int.Parse(value);
+                        item.Metadata.EntryCount = int.Parse(value);
                     }
-                    value = notes.yb(App2.UiStrings.dss());
+                    value = notes.GetNoteValue(App2.UiStrings.dss());
                     if (!string.IsNullOrWhiteSpace(value)) {
-                        item.Metadata.yf = Support.CollectionHelpers.clk(value);
+                        item.Metadata.TotalSeconds = Support.CollectionHelpers.ParseDuration(value);
                     }
-                    value = notes.yb(App2.UiStrings.dst());
+                    value = notes.GetNoteValue(App2.UiStrings.dst());
                     if (!string.IsNullOrWhiteSpace(value)) {
-                        item.Metadata.yg = Support.DateFormatter.cnf(value);
+                        item.Metadata.TotalBytes = Support.DateFormatter.ParseSize(value);
                     }
                     item.State = MetaNotesOperationState.FromNotes;
                 }

@@ -7,7 +7,7 @@ namespace Support
 		/// <summary>
 		/// Parses a duration note ("h:mm:ss", also "m:ss" or plain seconds) into seconds.
 		/// </summary>
-		internal static long clk(string text)
+		internal static long ParseDuration(string text)
 		{
 			long seconds = 0;
 			foreach (string part in text.Trim().Split(':'))

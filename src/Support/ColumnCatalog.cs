@@ -51,7 +51,7 @@ namespace Support
 		internal override string GetValue(ColumnDefinition column)
 		{
 			ReadNotes();
-			return notes == null ? null : notes.yb(column.NoteCaption);
+			return notes == null ? null : notes.GetNoteValue(column.NoteCaption);
 		}
 
 		/// <summary>

@@ -7,7 +7,7 @@ namespace Support
 		/// <summary>
 		/// Parses a size note (a byte count, as ImportResult.GetThirdNote writes it).
 		/// </summary>
-		internal static long cnf(string s)
+		internal static long ParseSize(string s)
 		{
 			return long.Parse(s.Trim(), NumberStyles.None, CultureInfo.InvariantCulture);
 		}

@@ -32,15 +32,15 @@ namespace Support
 		/// <summary>
 		/// Adds a handler called when the templates change.
 		/// </summary>
-		internal static void cql(EventHandler handler)
+		internal static void AddChangedHandler(EventHandler handler)
 		{
 			Changed += handler;
 		}
 
 		/// <summary>
-		/// Removes a handler added by cql.
+		/// Removes a handler added by AddChangedHandler.
 		/// </summary>
-		internal static void cqm(EventHandler handler)
+		internal static void RemoveChangedHandler(EventHandler handler)
 		{
 			Changed -= handler;
 		}

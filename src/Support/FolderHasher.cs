@@ -33,7 +33,7 @@ namespace Support
 		/// <summary>
 		/// Index of the first prefix text starts with, or -1.
 		/// </summary>
-		internal static int cof(string text, bool ignoreCase, string[] prefixes)
+		internal static int FindPrefix(string text, bool ignoreCase, string[] prefixes)
 		{
 			for (int i = 0; i < prefixes.Length; i++)
 			{
@@ -48,7 +48,7 @@ namespace Support
 		/// <summary>
 		/// True when text contains any of the characters.
 		/// </summary>
-		internal static bool cof(string text, char[] chars)
+		internal static bool ContainsAny(string text, char[] chars)
 		{
 			return text.IndexOfAny(chars) >= 0;
 		}

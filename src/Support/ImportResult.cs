@@ -8,39 +8,33 @@ namespace Support
 	internal class ImportResult
 	{
 		/// <summary>Number of entries (tracks).</summary>
-		internal int ye;
+		internal int EntryCount;
 		/// <summary>Total duration in seconds.</summary>
-		internal long yf;
+		internal long TotalSeconds;
 		/// <summary>Total size in bytes.</summary>
-		internal long yg;
+		internal long TotalBytes;
 
 		internal ImportResult()
 		{
 		}
 
-		internal int EntryCount
-		{
-			get { return ye; }
-			set { ye = value; }
-		}
-
-		// Note values: count as an integer (int.Parse), duration as h:mm:ss (CollectionHelpers.clk), size as a byte count (DateFormatter.cnf).
+		// Note values: count as an integer (int.Parse), duration as h:mm:ss (CollectionHelpers.ParseDuration), size as a byte count (DateFormatter.ParseSize).
 		internal void GetFirstNote(out string caption, out string value)
 		{
 			caption = App2.UiStrings.dsr();
-			value = ye.ToString(CultureInfo.InvariantCulture);
+			value = EntryCount.ToString(CultureInfo.InvariantCulture);
 		}
 
 		internal void GetSecondNote(out string caption, out string value)
 		{
 			caption = App2.UiStrings.dss();
-			value = string.Format(CultureInfo.InvariantCulture, "{0}:{1:00}:{2:00}", yf / 3600, yf / 60 % 60, yf % 60);
+			value = string.Format(CultureInfo.InvariantCulture, "{0}:{1:00}:{2:00}", TotalSeconds / 3600, TotalSeconds / 60 % 60, TotalSeconds % 60);
 		}
 
 		internal void GetThirdNote(out string caption, out string value)
 		{
 			caption = App2.UiStrings.dst();
-			value = yg.ToString(CultureInfo.InvariantCulture);
+			value = TotalBytes.ToString(CultureInfo.InvariantCulture);
 		}
 	}
 }

@@ -32,7 +32,7 @@ namespace Support
 					string path = GetAbsoluteFilePath(track);
 					try
 					{
-						result.yg += new FileInfo(path).Length;
+						result.TotalBytes += new FileInfo(path).Length;
 						using (TagLib.File file = TagLib.File.Create(path))
 						{
 							duration += file.Properties.Duration;
@@ -44,7 +44,7 @@ namespace Support
 						return null;
 					}
 				}
-				result.yf = (long)Math.Round(duration.TotalSeconds);
+				result.TotalSeconds = (long)Math.Round(duration.TotalSeconds);
 			}
 			return result;
 		}

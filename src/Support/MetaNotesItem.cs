@@ -19,7 +19,7 @@ namespace Support {
                 return -1;
             }
             else {
-                return Metadata.ye;
+                return Metadata.EntryCount;
             }
         }
 
@@ -28,7 +28,7 @@ namespace Support {
                 return -1;
             }
             else {
-                return Metadata.yf;
+                return Metadata.TotalSeconds;
             }
         }
 
@@ -37,7 +37,7 @@ namespace Support {
                 return -1;
             }
             else {
-                return Metadata.yg;
+                return Metadata.TotalBytes;
             }
         }
 

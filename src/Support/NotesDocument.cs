@@ -95,7 +95,7 @@ namespace Support
 		}
 
 		/// <summary>Sets the three metadata notes of the import; true when the text changed.</summary>
-		internal bool yb(ImportResult result)
+		internal bool SetMetadataNotes(ImportResult result)
 		{
 			string before = GetTextToWrite();
 			string caption, value;
@@ -109,7 +109,7 @@ namespace Support
 		}
 
 		/// <summary>The value of the first note with this caption, null when there is none.</summary>
-		internal string yb(string caption)
+		internal string GetNoteValue(string caption)
 		{
 			int i = Captions.IndexOf(caption);
 			return i < 0 ? null : Values[i];

@@ -116,22 +116,22 @@ namespace AlteNix.Tests
 		{
 			var notes = new NotesDocument("lead\n[A] one\n[B] two\nthree");
 			Assert.Equal(new[] { "A", "B" }, notes.Captions);
-			Assert.Equal("two" + NL + "three", notes.yb("B"));
-			Assert.Null(notes.yb("C"));
+			Assert.Equal("two" + NL + "three", notes.GetNoteValue("B"));
+			Assert.Null(notes.GetNoteValue("C"));
 		}
 
-		// Durations are written h:mm:ss (hours unbounded) and parsed back by clk; sizes by cnf.
+		// Durations are written h:mm:ss (hours unbounded) and parsed back by ParseDuration; sizes by ParseSize.
 		[Theory]
 		[InlineData(59, "0:00:59")]
 		[InlineData(90061, "25:01:01")]
 		public void MetadataNotesParseBack(long seconds, string text)
 		{
-			var result = new ImportResult { yf = seconds, yg = 1234567890123 };
+			var result = new ImportResult { TotalSeconds = seconds, TotalBytes = 1234567890123 };
 			result.GetSecondNote(out string caption, out string value);
 			Assert.Equal(text, value);
-			Assert.Equal(seconds, CollectionHelpers.clk(value));
+			Assert.Equal(seconds, CollectionHelpers.ParseDuration(value));
 			result.GetThirdNote(out caption, out value);
-			Assert.Equal(1234567890123, DateFormatter.cnf(value));
+			Assert.Equal(1234567890123, DateFormatter.ParseSize(value));
 		}
 
 		private static void Call(object target, string method)

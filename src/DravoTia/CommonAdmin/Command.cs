@@ -66,13 +66,13 @@ namespace DravoTia.CommonAdmin
 		/// <summary>The book's key (BookRecord.Key).</summary>
 		internal string key;
 
-		/// <summary>Number of tracks (ImportResult.ye).</summary>
+		/// <summary>Number of tracks (ImportResult.EntryCount).</summary>
 		internal int entryCount;
 
-		/// <summary>Total duration in seconds (ImportResult.yf).</summary>
+		/// <summary>Total duration in seconds (ImportResult.TotalSeconds).</summary>
 		internal long duration;
 
-		/// <summary>Total size in bytes (ImportResult.yg).</summary>
+		/// <summary>Total size in bytes (ImportResult.TotalBytes).</summary>
 		internal long size;
 
 		internal string ToConfigString()
