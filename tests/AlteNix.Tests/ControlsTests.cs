@@ -82,7 +82,7 @@ namespace AlteNix.Tests
 			return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
 		}
 
-		// J6: a note's text box grows by one line height per line, not by the line spacing
+		// A note's text box grows by one line height per line, not by the line spacing
 		// scaled per em (which makes every note too tall).
 		[Fact]
 		public void NoteFieldGrowsByOneLineHeightPerLine()

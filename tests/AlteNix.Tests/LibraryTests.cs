@@ -152,7 +152,7 @@ namespace AlteNix.Tests
 			}
 		}
 
-		// J8: the panel pages through cover and pages whatever the track count (five here): Insert
+		// The images panel pages through cover and pages whatever the track count (five here): Insert
 		// is enabled below four images, and swap-forward does nothing on the last page.
 		[Fact]
 		public void SwapForwardExchangesCoverAndFirstPageAndSelectsThePage()

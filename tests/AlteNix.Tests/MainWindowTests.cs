@@ -37,7 +37,7 @@ namespace AlteNix.Tests
 			return root;
 		}
 
-		// J5 through the window: the panels start with no book (no notes, link box disabled),
+		// The library grid through the window: the panels start with no book (no notes, link box disabled),
 		// opening a library fills the grid, and selecting a book feeds the notes, link and images
 		// panels.
 		[Fact]
@@ -67,7 +67,7 @@ namespace AlteNix.Tests
 			}
 		}
 
-		// J11 through the window: with "Search all" unchecked only the books in the chosen folder
+		// Search through the window: with "Search all" unchecked only the books in the chosen folder
 		// and its subfolders are listed, not those of a folder whose name starts the same.
 		[Fact]
 		public void SearchInAFolderListsOnlyItsBooks()

@@ -78,7 +78,7 @@ namespace AlteNix.Tests
 			return items;
 		}
 
-		// J13: Write imports count, duration and size of the tracks into the notes (the notes
+		// Notes metadata: Write imports count, duration and size of the tracks into the notes (the notes
 		// file is created), Read gets them back, a second Write changes nothing; a folder in
 		// place of the notes file or an unreadable track makes that book an Error.
 		[Fact]
@@ -139,7 +139,7 @@ namespace AlteNix.Tests
 			target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, new object[] { null, EventArgs.Empty });
 		}
 
-		// J6: the panel shows the book's notes, saves an edit, inserts the chosen template's
+		// The notes panel shows the book's notes, saves an edit, inserts the chosen template's
 		// fields at the top and pastes the metadata notes (a second paste replaces them).
 		[Fact]
 		public void NotesPanelLoadsEditsAndImports()
@@ -168,7 +168,7 @@ namespace AlteNix.Tests
 			}
 		}
 
-		// J6: bringing the caret into view keeps the notes panel's scroll position in its range,
+		// Bringing the caret into view keeps the notes panel's scroll position in its range,
 		// for a caret far below the already scrolled panel and for one above it.
 		[Fact]
 		public void NotesPanelScrollsTheCaretIntoViewWithinItsRange()
@@ -192,7 +192,7 @@ namespace AlteNix.Tests
 			}
 		}
 
-		// J10: OK refuses an empty or an existing name (the dialog stays open, the registry keeps
+		// Note templates: OK refuses an empty or an existing name (the dialog stays open, the registry keeps
 		// the old template) and registers a new one.
 		[Fact]
 		public void AddNoteTemplateDialogChecksTheName()

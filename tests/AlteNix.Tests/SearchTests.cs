@@ -11,7 +11,7 @@ using Xunit;
 namespace AlteNix.Tests
 {
 	/// <summary>
-	/// Search (J11) and extra search columns (J12) over a temporary library of three books.
+	/// Search and extra search columns over a temporary library of three books.
 	/// </summary>
 	public class SearchTests : IDisposable
 	{

@@ -25,7 +25,7 @@ namespace AlteNix.Tests
 			Directory.Delete(this.folder, true);
 		}
 
-		// J1: the first start creates the data folder and log, closing writes the status file, and a
+		// The first start creates the data folder and log, closing writes the status file, and a
 		// second start reads the settings back from it.
 		[Fact]
 		public void StartupAndShutdownKeepSettingsAcrossRuns()
