@@ -48,16 +48,16 @@ namespace AlteNix
             InitializeComponent();
 
             // The list order fixes the index mapping used throughout. Position 0 stands for the
-            // chapter file and position n for aPages[n - 1], so only the first three pages get a
+            // chapter file and position n for Children[n - 1], so only the first three pages get a
             // button. This must follow InitializeComponent, since these fields are null before it.
             m_btnImageSources = new List<Button> { m_btnAdd, m_btnErase, m_btnUpdate, m_btnCut };
         }
         #endregion
 
         #region <base class overrides>
-        internal override void SetBookContext(BookNode stkData)
+        internal override void SetBookContext(BookNode node)
         {
-            base.SetBookContext(stkData);
+            base.SetBookContext(node);
 
             Refresh_Control();
         }
@@ -116,7 +116,7 @@ namespace AlteNix
             }
         }
         /// <summary>
-        /// Returns 0 when the work page is the chapter itself and n when it matches aPages[n - 1].
+        /// Returns 0 when the work page is the chapter itself and n when it matches Children[n - 1].
         /// Returns -1 when there is no item or the file matches neither.
         /// </summary>
         private int Get_Item_Index()
@@ -210,7 +210,7 @@ namespace AlteNix
                 {
                     // Button i is enabled when at least i pages exist. With 2 pages, buttons 1 and
                     // 2 are enabled and button 3 stays disabled from the reset above. This also
-                    // keeps the aPages index in ToggledVoice within range.
+                    // keeps the Children index in ToggledVoice within range.
                     for (int iCount = 1; iCount < 4; iCount++)
                     {
                         m_btnImageSources[iCount].Enabled = GetBookContext().GetRoot().Children.Count >= iCount;
@@ -398,15 +398,15 @@ namespace AlteNix
         {
             if (GetBookContext() != null)
             {
-                int iCurrentVoiceCount = Get_Item_Index();
+                int iCurrentVoiceIndex = Get_Item_Index();
                 int iFileCount = GetBookContext().GetRoot().Audio_Page_Count();
 
                 // The bound is the panel's own item count (cover, then pages). With 3 files, indexes 0
                 // and 1 can swap forward and the last one beeps.
-                if (iCurrentVoiceCount >= 0 && iCurrentVoiceCount < iFileCount - 1)
+                if (iCurrentVoiceIndex >= 0 && iCurrentVoiceIndex < iFileCount - 1)
                 {
                     BookNode cCurrentVoice = GetBookContext();
-                    BookNode cNextVoice = Get_Voice_Page(iCurrentVoiceCount + 1);
+                    BookNode cNextVoice = Get_Voice_Page(iCurrentVoiceIndex + 1);
                     string sCurrentVoice = GetAbsoluteFilePath(cCurrentVoice.GetFile());
                     string sNextVoice = GetAbsoluteFilePath(cNextVoice.GetFile());
 
@@ -866,15 +866,11 @@ namespace AlteNix
 
         // Event Raised When a Page is Selected
         event EventHandler<ItemSelectedArgs> PageSelected;
-        /// <summary>
-        /// This shares its name with the pair above. The overload is picked by handler type, and
-        /// this one subscribes to PageSelected, not ImageChanged.
-        /// </summary>
-        internal void AddImageChanged(EventHandler<ItemSelectedArgs> handler)
+        internal void AddPageSelected(EventHandler<ItemSelectedArgs> handler)
         {
             PageSelected += handler;
         }
-        internal void RemoveImageChanged(EventHandler<ItemSelectedArgs> handler)
+        internal void RemovePageSelected(EventHandler<ItemSelectedArgs> handler)
         {
             PageSelected -= handler;
         }

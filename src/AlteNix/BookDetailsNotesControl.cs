@@ -13,7 +13,7 @@ namespace AlteNix
 	{
 		private const int MAX_NOTES = 20;
 		private List<NotesFieldValueControl> m_FieldValueControls;
-		private bool m_FireNotesChangedEventOnChange;
+		private bool m_IsRefillingControls;
 
 		private const int PROGRESS_DIALOG_MIN_ENTRIES = 50;
 		private const int MAX_IMPORT_ENTRIES_WARNING = 1000;
@@ -23,7 +23,7 @@ namespace AlteNix
 
 		private NotesScrollPanel NotesControlsContainer;
 
-		internal string notesText = string.Empty;
+		internal string templateName = string.Empty;
 
 		private Panel NotesCommandsControlsPanel;
 		private ToolTip toolTip1;
@@ -48,7 +48,7 @@ namespace AlteNix
 		internal override void SetBookContext(BookNode item_)
 		{
 			// Reloads only when there was no book, there is no new book, or the new book has a
-			// different FileDataProvider. Switching between items that share one provider keeps
+			// different BookRecord. Switching between items that share one record keeps
 			// the current controls.
 			if (GetBookContext() == null || item_ == null || !object.ReferenceEquals(GetBookContext().GetRecord(), item_.GetRecord()))
 			{
@@ -77,7 +77,7 @@ namespace AlteNix
 				NotesFieldValueControl.Enter += field_OnEnter;
 				NotesFieldValueControl.Leave += field_OnLeave;
 				NotesFieldValueControl.CaretPositionChanged += field_OnSubControlEnter;
-				NotesFieldValueControl.CaretMoved += field_OnNotesChanged;
+				NotesFieldValueControl.SaveShortcutPressed += field_OnSaveShortcutPressed;
 				m_FieldValueControls.Add(NotesFieldValueControl);
 			}
 			// add in revsere order because the docking mode has captions at the top
@@ -103,7 +103,7 @@ namespace AlteNix
 			}
 		}
 
-		void field_OnNotesChanged(object sender_, System.EventArgs e_)
+		void field_OnSaveShortcutPressed(object sender_, System.EventArgs e_)
 		{
 			SaveNotesToFile();
 		}
@@ -147,7 +147,7 @@ namespace AlteNix
 		{
 			// The flag is true while ParseTextString refills the controls. Skipping here stops
 			// Leave events raised during that rebuild from saving a half-built state.
-			if (!m_FireNotesChangedEventOnChange)
+			if (!m_IsRefillingControls)
 			{
 				NotesFieldValueControl fieldValueControl = sender_ as NotesFieldValueControl;
 				if (fieldValueControl != null)
@@ -179,15 +179,14 @@ namespace AlteNix
 		/// </summary>
 		private void RemoveAndResetNoteControl(NotesFieldValueControl field_)
 		{
-			NotesFieldValueControl FieldControl = field_;
-			FieldControl.Title = FieldControl.Notes = string.Empty;
-			FieldControl.Visible = FieldControl.isDirty = false;
-			m_FieldValueControls.Remove(FieldControl);
-			m_FieldValueControls.Add(FieldControl);
-			UpdateZIndexes();
+			field_.Title = field_.Notes = string.Empty;
+			field_.Visible = field_.isDirty = false;
+			m_FieldValueControls.Remove(field_);
+			m_FieldValueControls.Add(field_);
+			UpdateTabIndexes();
 		}
 
-		private void UpdateZIndexes()
+		private void UpdateTabIndexes()
 		{
 			// necessary for proper keybord focus behavior
 			NoteIndexer tabIndexCounter = new NoteIndexer();
@@ -196,7 +195,7 @@ namespace AlteNix
 			m_FieldValueControls.ForEach(tabIndexCounter.AssignTabIndex);
 		}
 		/// <summary>
-		/// Save the current book details to the file defined by FileDataProvider.NotesFilePath
+		/// Save the current book details to the file defined by BookRecord.NotesFilePath
 		/// </summary>
 		internal void SaveNotesToFile()
 		{
@@ -242,22 +241,22 @@ namespace AlteNix
 		/// </summary>
 		private string GetSingleTextString()
 		{
-			string sb = string.Empty;
+			string result = string.Empty;
 			// Only isDirty controls count, in list order. No separator is added before an empty
 			// value or at the very start.
 			foreach (NotesFieldValueControl FieldControl in m_FieldValueControls)
 			{
 				if (FieldControl.isDirty)
 				{
-					var _tempVar2 = FieldControl.Value;
-					if (!string.IsNullOrEmpty(sb) && !string.IsNullOrEmpty(_tempVar2))
+					var value = FieldControl.Value;
+					if (!string.IsNullOrEmpty(result) && !string.IsNullOrEmpty(value))
 					{
-						sb += Environment.NewLine;
+						result += Environment.NewLine;
 					}
-					sb += FieldControl.Value;
+					result += value;
 				}
 			}
-			return sb;
+			return result;
 		}
 
 		internal string NormalizedNotesText
@@ -266,7 +265,7 @@ namespace AlteNix
 		}
 
 		/// <summary>
-		/// Load the current book details from the file defined by FileDataProvider.NotesFilePath
+		/// Load the current book details from the file defined by BookRecord.NotesFilePath
 		/// </summary>
 		private void LoadNotesFromFile()
 		{
@@ -302,11 +301,11 @@ namespace AlteNix
 			}
 		}
 
-		private void ParseTextString(string sstring, bool fromimport = false)
+		private void ParseTextString(string text, bool fromimport = false)
 		{
 			// Suppresses the save in field_OnLeave while controls are hidden and refilled. It is
 			// reset at the end of this method.
-			m_FireNotesChangedEventOnChange = true;
+			m_IsRefillingControls = true;
 			// clear everything
 			m_FieldValueControls.ForEach(x =>
 			{
@@ -315,17 +314,17 @@ namespace AlteNix
 				x.IsHighlighted = false;
 			});
 
-			if (!string.IsNullOrWhiteSpace(sstring))
+			if (!string.IsNullOrWhiteSpace(text))
 			{
 				int end = 0;
-				NotesDocument notesText = new NotesDocument(sstring);
+				NotesDocument notesDocument = new NotesDocument(text);
 				// Captions beyond MAX_NOTES are dropped. Filled controls always occupy list
 				// positions 0..end-1.
-				for (int i = 0; i < notesText.Captions.Count && i < MAX_NOTES; i++)
+				for (int i = 0; i < notesDocument.Captions.Count && i < MAX_NOTES; i++)
 				{
 					NotesFieldValueControl control = m_FieldValueControls[end];
-					control.Title = notesText.Captions[i];
-					control.Notes = notesText.Values[i];
+					control.Title = notesDocument.Captions[i];
+					control.Notes = notesDocument.Values[i];
 					control.Visible = control.isDirty = true;
 					control.TabIndex = end;
 					control.Dock = DockStyle.Top;
@@ -336,12 +335,12 @@ namespace AlteNix
 				if (end > 0)
 				{
 					// With fromimport the last filled note is highlighted; otherwise the first.
-					NotesFieldValueControl FirstItem = m_FieldValueControls[fromimport ? end - 1 : 0];
-					MakeFieldValueVisibleAndScrollToIt(FirstItem);
+					NotesFieldValueControl itemToShow = m_FieldValueControls[fromimport ? end - 1 : 0];
+					MakeFieldValueVisibleAndScrollToIt(itemToShow);
 				}
 			}
 			UpdateControlState();
-			m_FireNotesChangedEventOnChange = false;
+			m_IsRefillingControls = false;
 		}
 
 		private void FocusFieldValue(int focusedIndex_)
@@ -358,7 +357,7 @@ namespace AlteNix
 				{
 					control.BringToFront();
 					// The index is compared with the list position, so callers must pass a
-					// position, for example a TabIndex set by UpdateZIndexes.
+					// position, for example a TabIndex set by UpdateTabIndexes.
 					control.IsHighlighted = i == focusedIndex_;
 				}
 			}
@@ -368,7 +367,7 @@ namespace AlteNix
 			UpdateControlState();
 		}
 
-		private NotesFieldValueControl GetFirstField()
+		private NotesFieldValueControl GetHighlightedField()
 		{
 			// Returns the highlighted control, or null when none is highlighted.
 			return m_FieldValueControls.Find(x => x.IsHighlighted);
@@ -386,22 +385,22 @@ namespace AlteNix
 		/// Creates the notes file and stores its path on the book record, then raises the change
 		/// event. On failure it shows a message and returns false.
 		/// </summary>
-		private bool CreateUniqueFieldEntryInBook()
+		private bool CreateNotesFileForBook()
 		{
 			bool Result = false;
-			Library Book = PrimaryBookStorage;
-			BookRecord FileDataProvider = GetBookContext().GetRecord();
-			string MetaDataName = FileDataProvider.Key;
-			BookFile notesFile = Book.CreateNotesFile(MetaDataName);
+			Library library = PrimaryBookStorage;
+			BookRecord record = GetBookContext().GetRecord();
+			string bookKey = record.Key;
+			BookFile notesFile = library.CreateNotesFile(bookKey);
 			if (notesFile != null)
 			{
 				Result = true;
-				FileDataProvider.NotesFilePath = notesFile;
-				AppEvents.OnBookRecordChanged(Book, FileDataProvider);
+				record.NotesFilePath = notesFile;
+				AppEvents.OnBookRecordChanged(library, record);
 			}
 			else
 			{
-				DisplayMessage(App2.UiStrings.NotesFileCreateError() + MetaDataName + App2.UiStrings.PathQuoteClose() + Environment.NewLine + App2.UiStrings.CheckFileAccessHint(), true);
+				DisplayMessage(App2.UiStrings.NotesFileCreateError() + bookKey + App2.UiStrings.PathQuoteClose() + Environment.NewLine + App2.UiStrings.CheckFileAccessHint(), true);
 			}
 			return Result;
 		}
@@ -420,7 +419,7 @@ namespace AlteNix
 			// A notes file is created only when there are no notes yet.
 			if (string.IsNullOrEmpty(GetSingleTextString()))
 			{
-				Result = CreateUniqueFieldEntryInBook();
+				Result = CreateNotesFileForBook();
 			}
 			if (Result)
 			{
@@ -441,7 +440,7 @@ namespace AlteNix
 				NotesFieldValueControl ctrl = m_FieldValueControls[i];
 				m_FieldValueControls.Remove(ctrl);
 				m_FieldValueControls.Insert(i = i - 1, ctrl);
-				UpdateZIndexes();
+				UpdateTabIndexes();
 				FocusFieldValue(i);
 			}
 			else
@@ -464,7 +463,7 @@ namespace AlteNix
 				NotesFieldValueControl ctrl = m_FieldValueControls[i];
 				m_FieldValueControls.Remove(ctrl);
 				m_FieldValueControls.Insert(i = i + 1, ctrl);
-				UpdateZIndexes();
+				UpdateTabIndexes();
 				FocusFieldValue(i);
 			}
 			else
@@ -475,7 +474,7 @@ namespace AlteNix
 
 		private void RemoveFieldValue(object sender_, EventArgs e_)
 		{
-			NotesFieldValueControl fieldValueControl = GetFirstField();
+			NotesFieldValueControl fieldValueControl = GetHighlightedField();
 			if (fieldValueControl != null)
 			{
 				if (DisplayYesNoQuestion(App2.UiStrings.DeleteNoteQuestion() + fieldValueControl.Title + App2.UiStrings.QuestionQuoteClose()))
@@ -506,12 +505,12 @@ namespace AlteNix
 			return GetBookContext() != null && GetBookContext().GetRecord() != null && GetBookContext().GetRecord().NotesFilePath != null;
 		}
 
-		internal string NotesText
+		internal string TemplateName
 		{
-			get { return notesText; }
+			get { return templateName; }
 			set
 			{
-				notesText = value;
+				templateName = value;
 				UpdateControlState();
 			}
 		}
@@ -520,17 +519,17 @@ namespace AlteNix
 		{
 			CollectionHelpers.SetEnabled(GetBookContext() != null, new Control[] { button1, btnImportNotes, btnPasteNotes });
 			// This overrides the state set on the line above. Import also needs at least one field
-			// name registered for NotesText.
-			btnImportNotes.Enabled = GetBookContext() != null && FieldNameRegistry.GetFieldNames(NotesText).Count > 0;
+			// name registered for TemplateName.
+			btnImportNotes.Enabled = GetBookContext() != null && FieldNameRegistry.GetFieldNames(TemplateName).Count > 0;
 			CollectionHelpers.SetEnabled(IsLoaded(), new Control[] { btnExportNotes, btnExportAllNotes, btnShowNotes, btnSaveNotes });
 			int field_i = m_FieldValueControls.FindIndex(x => x.IsHighlighted);
-			int last_vis_index = m_FieldValueControls.FindLastIndex(delegate (NotesFieldValueControl x)
+			int last_dirty_index = m_FieldValueControls.FindLastIndex(delegate (NotesFieldValueControl x)
 			{
 				return x.isDirty;
 			});
 			// Move-down needs a highlighted note before the last dirty one. Move-up needs one that
 			// is not first.
-			btnHideNotes.Enabled = field_i >= 0 && field_i < last_vis_index;
+			btnHideNotes.Enabled = field_i >= 0 && field_i < last_dirty_index;
 			btnCopyNotes.Enabled = field_i > 0;
 		}
 
@@ -544,7 +543,7 @@ namespace AlteNix
 				{
 					if (CollectionHelpers.DeleteFile(NotesFilePath, false))
 					{
-						// The path is cleared on the root node's record, not on CurrentItem's own
+						// The path is cleared on the root node's record, not on the current node's own
 						// record.
 						GetBookContext().GetRoot().GetRecord().NotesFilePath = null;
 						ParseTextString(null, false);
@@ -600,7 +599,7 @@ namespace AlteNix
 
 		private void BtnImportNotesClick(object sender_, EventArgs e_)
 		{
-			List<string> fieldNames = FieldNameRegistry.GetFieldNames(NotesText);
+			List<string> fieldNames = FieldNameRegistry.GetFieldNames(TemplateName);
 			if (fieldNames.Count > 0)
 			{
 				NotesDocument notesDocument = new NotesDocument(GetSingleTextString());
@@ -614,7 +613,7 @@ namespace AlteNix
 				newString = notesDocument.GetTextToWrite();
 				if (notesDocument.Captions.Count <= MAX_NOTES)
 				{
-					if (CreateUniqueFieldEntryInBook())
+					if (CreateNotesFileForBook())
 					{
 						ParseTextString(newString, false);
 						SaveNotesToFile();
@@ -636,13 +635,13 @@ namespace AlteNix
 			if (e.AssociatedControl == this.btnImportNotes)
 			{
 				string toolstring = string.Empty;
-				if (FieldNameRegistry.Templates.ContainsKey(NotesText))
+				if (FieldNameRegistry.Templates.ContainsKey(TemplateName))
 				{
-					foreach (string entry in FieldNameRegistry.Templates[NotesText])
+					foreach (string entry in FieldNameRegistry.Templates[TemplateName])
 					{
 						if (string.IsNullOrEmpty(toolstring))
 						{
-							toolstring = App2.UiStrings.FieldListTooltipPrefix() + NotesText + App2.UiStrings.FieldListTooltipSuffix();
+							toolstring = App2.UiStrings.FieldListTooltipPrefix() + TemplateName + App2.UiStrings.FieldListTooltipSuffix();
 						}
 						else
 						{
@@ -728,7 +727,7 @@ namespace AlteNix
 			string newString = notesDocument.GetTextToWrite();
 			if (notesDocument.Captions.Count <= MAX_NOTES)
 			{
-				if (CreateUniqueFieldEntryInBook())
+				if (CreateNotesFileForBook())
 				{
 					ParseTextString(newString, false);
 					SaveNotesToFile();

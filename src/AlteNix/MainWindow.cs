@@ -155,7 +155,7 @@ namespace AlteNix
 			this.imagesPanel.Dock = DockStyle.Bottom;
 			this.imagesPanel.Height = 260;
 			this.imagesPanel.AddImageChanged(new EventHandler<ImageEventArgs>(this.imagesPanel_ImageChanged));
-			this.imagesPanel.AddImageChanged(new EventHandler<ItemSelectedArgs>(this.imagesPanel_PageSelected));
+			this.imagesPanel.AddPageSelected(new EventHandler<ItemSelectedArgs>(this.imagesPanel_PageSelected));
 			this.imagesPanel.AddNodeActivated(this.imagesPanel_PageActivated);
 			this.notesPanel.Dock = DockStyle.Fill;
 			this.notesPanel.CreateNoteFields();
@@ -447,7 +447,7 @@ namespace AlteNix
 			this.templateMenu.DropDownItems.Clear();
 			foreach (string name in FieldNameRegistry.Templates.Keys)
 			{
-				this.templateMenu.DropDownItems.Add(new ToolStripMenuItem(name, null, (s, e) => this.SelectTemplate(((ToolStripItem)s).Text)) { Checked = name == this.notesPanel.NotesText });
+				this.templateMenu.DropDownItems.Add(new ToolStripMenuItem(name, null, (s, e) => this.SelectTemplate(((ToolStripItem)s).Text)) { Checked = name == this.notesPanel.TemplateName });
 			}
 		}
 
@@ -456,7 +456,7 @@ namespace AlteNix
 		/// </summary>
 		private void SelectTemplate(string name)
 		{
-			this.notesPanel.NotesText = name;
+			this.notesPanel.TemplateName = name;
 			foreach (ToolStripMenuItem item in this.templateMenu.DropDownItems)
 			{
 				item.Checked = item.Text == name;

@@ -22,10 +22,10 @@ namespace AlteNix
 
     // Color-related constants
     // Colors used for the title text box when highlighted or not
-    private static Color COLOR_filledTEXT = SystemColors.ControlText;
-    private static Color COLOR_emptyTEXT = SystemColors.InactiveCaption;
-    private static Color COLOR_filledBACK = Color.White;
-    private static Color COLOR_emptyBACK = Color.Orchid;
+    private static Color COLOR_normalTEXT = SystemColors.ControlText;
+    private static Color COLOR_normalBACK = SystemColors.InactiveCaption;
+    private static Color COLOR_highlightTEXT = Color.White;
+    private static Color COLOR_highlightBACK = Color.Orchid;
 
     internal bool isDirty;
 
@@ -44,7 +44,7 @@ namespace AlteNix
     /// <summary>
     /// Raised when CTRL + S is pressed in one of the text boxes
     /// </summary>
-    internal event EventHandler CaretMoved;
+    internal event EventHandler SaveShortcutPressed;
 
     /// <summary>
     /// Raised when the number of lines of the notes changes, with the caret's
@@ -57,10 +57,10 @@ namespace AlteNix
       private Point caretPosition;
       private bool isFocused;
 
-      internal CaretEventArgs(Point p, bool f)
+      internal CaretEventArgs(Point position, bool focused)
       {
-        CaretPosition = p;
-        IsFocused = f;
+        CaretPosition = position;
+        IsFocused = focused;
       }
       internal Point CaretPosition { get => caretPosition; set => caretPosition = value; }
       internal bool IsFocused { get => isFocused; set => isFocused = value; }
@@ -110,14 +110,14 @@ namespace AlteNix
       get
       {
         string result = string.Empty;
-        string notesText = lblNotesText.Text.Trim();
+        string titleText = lblNotesText.Text.Trim();
         string valueText = txtFieldNameText.Text.Trim();
 
-        if (!string.IsNullOrEmpty(notesText))
+        if (!string.IsNullOrEmpty(titleText))
         {
           // e.g. title " Part 2 " and notes " intro " give "[Part 2] intro"; with an empty title
           // the result is empty even when there are notes.
-          result = "[" + notesText + "] " + valueText;
+          result = "[" + titleText + "] " + valueText;
         }
         return result;
       }
@@ -131,7 +131,7 @@ namespace AlteNix
       // This is read back from the background color, so anything else that sets
       // lblNotesText.BackColor changes the answer. The designer's InactiveCaption background reads
       // as not highlighted.
-      get { return lblNotesText.BackColor == COLOR_emptyBACK; }
+      get { return lblNotesText.BackColor == COLOR_highlightBACK; }
       set
       {
         SetTextboxColors(value);
@@ -141,13 +141,13 @@ namespace AlteNix
     /// <summary>
     /// Sets the colors used for the text and background of the title text box
     /// </summary>
-    /// <param name="isRecordsNote">True to use the highlighted colors</param>
-    private void SetTextboxColors(bool isRecordsNote)
+    /// <param name="highlighted">True to use the highlighted colors</param>
+    private void SetTextboxColors(bool highlighted)
     {
       // Highlighted means white text on orchid; otherwise it is control-text color on the
       // inactive-caption color. IsHighlighted tests for the orchid.
-      lblNotesText.ForeColor = isRecordsNote ? COLOR_filledBACK : COLOR_filledTEXT;
-      lblNotesText.BackColor = isRecordsNote ? COLOR_emptyBACK : COLOR_emptyTEXT;
+      lblNotesText.ForeColor = highlighted ? COLOR_highlightTEXT : COLOR_normalTEXT;
+      lblNotesText.BackColor = highlighted ? COLOR_highlightBACK : COLOR_normalBACK;
     }
 
     /// <summary>
@@ -165,39 +165,39 @@ namespace AlteNix
         isBusy = true;
 
         // How many lines are in the notes textbox control now?
-        int n = txtFieldNameText.GetLineFromCharIndex(int.MaxValue) + 1;
+        int lineCount = txtFieldNameText.GetLineFromCharIndex(int.MaxValue) + 1;
 
         // How big is the font used for the text in this notes control?
-        int fs = txtFieldNameText.Font.Height;
+        int newFontHeight = txtFieldNameText.Font.Height;
 
         // Detect if the number of lines in the textbox changed and
         // resize this textbox if so:
-        if ((numberOfLinesOfText != n) || (fontHeight != fs))
+        if ((numberOfLinesOfText != lineCount) || (fontHeight != newFontHeight))
         {
           // # of pixels between the outer bounds of the text box and its
           // client area
           int extraY = txtFieldNameText.Height - txtFieldNameText.ClientSize.Height;
 
           // Height needed for the lines of text
-          int newHeight = GetPixels(txtFieldNameText, n);
+          int newHeight = GetPixels(txtFieldNameText, lineCount);
 
           // Title height plus text height plus the notes box border plus 2 pixels, e.g. a 20 px
           // title, 44 px of text and 4 px of border give 70.
           Height = lblNotesText.Height + newHeight + extraY + 2;
         }
 
-        if (fontHeight != fs)
+        if (fontHeight != newFontHeight)
         {
-          fontHeight = fs;
+          fontHeight = newFontHeight;
         }
         // numberOfLinesOfText starts at -1, so the first call always raises CaretPositionChanged.
         // After that it fires only when the line count changes, not on every caret move.
-        if (numberOfLinesOfText != n)
+        if (numberOfLinesOfText != lineCount)
         {
-          numberOfLinesOfText = n;
+          numberOfLinesOfText = lineCount;
           // Let subscribers know where the caret is now
           Point caretLocation = FigureCaretLocationGlobal();
-          NotifyUpdateTooltipPosition(caretLocation, txtFieldNameText.Focused);
+          NotifyCaretPositionChanged(caretLocation, txtFieldNameText.Focused);
         }
 
         // Done resizing, code can exit now
@@ -221,7 +221,7 @@ namespace AlteNix
         height += (numlines - 1) * spacing;
       // e.g. em 2048, spacing 2355, 3 lines: 2048 + 2 × 2355 = 6758 units; at a 15 px font height
       // 6758 × 15 / 2355 ≈ 43.04, rounded up to 44.
-      height = (float)(Math.Ceiling((height * f.GetHeight()) / spacing));
+      height = (float)Math.Ceiling(height * f.GetHeight() / spacing);
       return (int)height;
     }
 
@@ -272,8 +272,7 @@ namespace AlteNix
 
       Point caretRelativePosition = txtFieldNameText.GetPositionFromCharIndex(pos);
       caretRelativePosition.Y += txtFieldNameText.Font.Height;
-      Point result = txtFieldNameText.PointToScreen(caretRelativePosition);
-      return result;
+      return txtFieldNameText.PointToScreen(caretRelativePosition);
     }
 
     // int SendMessageA:  API declaration for function used to receive the
@@ -352,7 +351,7 @@ namespace AlteNix
     /// <summary>
     /// Replaces square brackets typed into the title text box with a new line
     /// </summary>
-    private void txtValueText_KeyPress(object sender, KeyPressEventArgs e)
+    private void lblNotesText_KeyPress(object sender, KeyPressEventArgs e)
     {
       // Value wraps the title in [ ], so brackets typed into the title box become line breaks
       // instead.
@@ -367,10 +366,10 @@ namespace AlteNix
     private void NotifyTextboxShortcutPressed()
     {
       // The sender is always null; subscribers must not rely on it.
-      CaretMoved?.Invoke(null, new EventArgs());
+      SaveShortcutPressed?.Invoke(null, new EventArgs());
     }
 
-    private void NotifyUpdateTooltipPosition(Point p, bool focusIsInTextbox)
+    private void NotifyCaretPositionChanged(Point p, bool focusIsInTextbox)
     {
       CaretPositionChanged?.Invoke(this, new CaretEventArgs(p, focusIsInTextbox));
     }
@@ -432,7 +431,7 @@ namespace AlteNix
       this.lblNotesText.Text = "Notes - Set from current audio";
       this.lblNotesText.TextAlign = System.Windows.Forms.HorizontalAlignment.Center;
       this.lblNotesText.KeyDown += new System.Windows.Forms.KeyEventHandler(this.txtNotesText_KeyDown);
-      this.lblNotesText.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.txtValueText_KeyPress);
+      this.lblNotesText.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.lblNotesText_KeyPress);
       // 
       // ItemNotesControl
       // 

@@ -46,23 +46,23 @@ namespace Support
     {
       if ((keyData == Keys.Down) || (keyData == Keys.Up))
       {
-        bool atTop = (keyData == Keys.Up);
+        bool isUpKey = (keyData == Keys.Up);
         // Up tests the line that holds the selection's start; Down tests the line that holds its
         // end.
-        int caretPos = atTop?SelectionStart:
+        int caretPos = isUpKey?SelectionStart:
                                        SelectionStart + SelectionLength;
         int lineIdx = GetLineFromCharIndex(caretPos);
         // The position after the last character lies on the last line, also when the text
         // ends with a line break.
-        int maxLines = GetLineFromCharIndex(Text.Length);
+        int lastLineIdx = GetLineFromCharIndex(Text.Length);
         // keyData matches only plain Up or Down, so Shift or Ctrl combinations never send the
         // sequence. The key still reaches the base handler after SendKeys queues the sequence.
-        if (atTop && (lineIdx == 0))
+        if (isUpKey && (lineIdx == 0))
         {
           // Up key on the first line
           SendKeys.Send(UiStrings.FirstLineUpKeys());
         }
-        else if (!atTop && (lineIdx == maxLines))
+        else if (!isUpKey && (lineIdx == lastLineIdx))
         {
           // Down key on the last line
           SendKeys.Send(UiStrings.LastLineDownKeys());

@@ -166,7 +166,7 @@ namespace AlteNix.Tests
 			BookNode selected = null;
 			using (var panel = new BookDetailsImagesControl { PrimaryBookStorage = library })
 			{
-				panel.AddImageChanged(new EventHandler<ItemSelectedArgs>((s, e) => selected = e.GetItem()));
+				panel.AddPageSelected(new EventHandler<ItemSelectedArgs>((s, e) => selected = e.GetItem()));
 				panel.SetBookContext(node);
 				Image coverImage = Field<PictureBox>(panel, "pctImage").Image;
 				Assert.True(Field<Button>(panel, "m_btnInsert").Enabled);

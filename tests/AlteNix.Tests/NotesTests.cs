@@ -159,7 +159,7 @@ namespace AlteNix.Tests
 
 				string template = "T" + Guid.NewGuid().ToString("N");
 				FieldNameRegistry.AddTemplate(template, new List<string> { "Title", "Year" });
-				panel.NotesText = template;
+				panel.TemplateName = template;
 				Call(panel, "BtnImportNotesClick");
 				Call(panel, "BtnPasteNotesClick");
 				Call(panel, "BtnPasteNotesClick");
