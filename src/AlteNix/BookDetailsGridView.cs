@@ -279,7 +279,7 @@ namespace AlteNix
 					}
 				}
 				else // si e == null si passé au mode recherche par ex.
-					RaiseItemSelected((BookNode)null);
+					RaiseItemSelected(null);
 			}
 		}
 
@@ -375,7 +375,7 @@ namespace AlteNix
 				}
 			}
 
-			return foundIndex >= 0 ? (items[foundIndex] as BookRootNode) : (null);
+			return foundIndex >= 0 ? items[foundIndex] as BookRootNode : null;
 		}
 
 		/// <summary>
@@ -418,14 +418,14 @@ namespace AlteNix
 			if (foundIndex >= 0)
 			{
 				var found = items[foundIndex];
-				this.SelectItemInView(found, false, 1);
+				this.SelectItemInView(found, false, DefaultColumnIndex);
 			}
 		}
 
 		/// <summary>
 		/// Livre en cours affiché.
 		/// </summary>
-		internal void SelectItemInView(BookNode item, bool findMatch = true, int columnIndex = 1)
+		internal void SelectItemInView(BookNode item, bool findMatch = true, int columnIndex = DefaultColumnIndex)
 		{
 			if (item != null)
 			{
@@ -466,7 +466,7 @@ namespace AlteNix
 				{
 					// If no match is found, the first row and column 1 are selected. SelectCell
 					// does nothing when there are no rows.
-					SelectCell(0, 1);
+					SelectCell(0, DefaultColumnIndex);
 				}
 			}
 		}
@@ -509,7 +509,7 @@ namespace AlteNix
 					return;
 				}
 
-				var collapsed = !IsExpanded((item as BookRootNode));
+				var collapsed = !IsExpanded(item as BookRootNode);
 				// Groupe replié → symbole de dépliage, sinon de repliage.
 				e.Value = collapsed ? UiStrings.ExpandSymbol() : UiStrings.CollapseSymbol();
 				return;
@@ -617,7 +617,7 @@ namespace AlteNix
 			if (!folder.EndsWith(UiStrings.PathSeparator()))
 				folder += UiStrings.PathSeparator();
 
-			return folder + (Environment.NewLine) + UiStrings.FileNamePrefix() + name;
+			return folder + Environment.NewLine + UiStrings.FileNamePrefix() + name;
 		}
 
 		protected override void OnKeyDown(KeyEventArgs e)
@@ -649,7 +649,7 @@ namespace AlteNix
 				var item = ItemAt(rowIndex);
 				if (e.ColumnIndex == toggleColumnIndex && IsGroup(item))
 				{
-					ToggleGroup((item as BookRootNode));
+					ToggleGroup(item as BookRootNode);
 				}
 			}
 		}
@@ -782,7 +782,7 @@ namespace AlteNix
 		/// <summary>
 		/// Source triée par colonne.
 		/// </summary>
-		private void SortItems<T0>(Func<BookNode, T0> keySelector)
+		private void SortItems<TKey>(Func<BookNode, TKey> keySelector)
 		{
 			// Sorted under the lock on the records collection, as BuildItemList does.
 			if (library != null)
@@ -817,12 +817,12 @@ namespace AlteNix
 
 		private void OnExpandAllClick(object sender, EventArgs e)
 		{
-			this.SetAllGroupsCollapsed(true);
+			this.SetAllGroupsExpanded(true);
 		}
 
 		private void OnCollapseAllClick(object sender, EventArgs e)
 		{
-			this.SetAllGroupsCollapsed(false);
+			this.SetAllGroupsExpanded(false);
 		}
 
 		private void SetChildRowsVisible(BookRootNode root, bool visible)
@@ -858,14 +858,14 @@ namespace AlteNix
 			SetGroupExpanded(root, !IsExpanded(root));
 		}
 
-		internal void SetAllGroupsCollapsed(bool visible)
+		internal void SetAllGroupsExpanded(bool expanded)
 		{
 			int firstRow = FirstDisplayedScrollingRowIndex;
 
 			foreach (var item in items)
 			{
 				if (item is BookRootNode root)
-					SetGroupExpanded(root, visible);
+					SetGroupExpanded(root, expanded);
 			}
 
 			// Hiding or showing rows shifts the scroll position, so the first visible row is
@@ -975,7 +975,7 @@ namespace AlteNix
 			suppressSelectionEvents = false;
 
 			if (selectFirst && Rows.Count > 0)
-				SelectCell(0, 1);
+				SelectCell(0, DefaultColumnIndex);
 		}
 
 		/// <summary>
@@ -990,14 +990,14 @@ namespace AlteNix
 				base.OnRowStateChanged(rowIndex, e);
 		}
 
-		internal void SelectCell(int rowIndex, int columnIndex = 1)
+		internal void SelectCell(int rowIndex, int columnIndex = DefaultColumnIndex)
 		{
 			if (rowIndex >= 0 && RowCount > 0)
 			{
 				var row = Rows[rowIndex];
 				row.Selected = true;                                    // ligne foncée
 				// A negative column falls back to column 1.
-				if (columnIndex < 0) columnIndex = 1;
+				if (columnIndex < 0) columnIndex = DefaultColumnIndex;
 				CurrentCell = row.Cells[columnIndex];                   // cellule vraiment active
 				UpdateStatus();
 
@@ -1161,7 +1161,7 @@ namespace AlteNix
 		internal ViewState CreateViewState()
 		{
 			ViewState state = new ViewState() { SelectedItem = GetCurrentItem() };
-			state.CurrentColumnIndex = (CurrentCell != null) ? CurrentCell.ColumnIndex : 1;
+			state.CurrentColumnIndex = (CurrentCell != null) ? CurrentCell.ColumnIndex : DefaultColumnIndex;
 			state.FirstRowIndex = FirstDisplayedScrollingRowIndex;
 			state.FirstColumnIndex = FirstDisplayedScrollingColumnIndex;
 			return state;
@@ -1185,7 +1185,7 @@ namespace AlteNix
 			/// <summary>
 			/// Column 1 is the default used whenever there is no current cell.
 			/// </summary>
-			internal int CurrentColumnIndex = 1;
+			internal int CurrentColumnIndex = DefaultColumnIndex;
 			internal int FirstRowIndex;
 			internal int FirstColumnIndex;
 		}

@@ -79,8 +79,8 @@ namespace Cryptography
         internal void Start(string queryText, bool compiled)
         {
             Initialize();
-            SetRootCondition((Condition)null);
-            SetSteps((List<ColumnCatalog.ColumnDefinition>)null);
+            SetRootCondition(null);
+            SetSteps(null);
             query = queryText;
             compiledMode = compiled;
             startTime = DateTime.Now;
@@ -149,7 +149,7 @@ namespace Cryptography
         internal override void Reset()
         {
             base.Reset();
-            SetMatches((List<ColumnCatalog>)null);
+            SetMatches(null);
             GC.Collect();
         }
 
@@ -159,7 +159,7 @@ namespace Cryptography
         /// </summary>
         bool IsFinished()
         {
-            return IsCancelled() || GetScannedCount() >= 1000000;
+            return IsCancelled() || GetScannedCount() >= MaxResults;
         }
 
         /// <summary>
@@ -181,7 +181,7 @@ namespace Cryptography
                     break;
                 }
 
-                if (GetScannedCount() >= 1000000)
+                if (GetScannedCount() >= MaxResults)
                 {
                     break;
                 }
@@ -200,7 +200,7 @@ namespace Cryptography
             }
 
             // The limit message is logged only when the cap was reached without cancellation.
-            if (GetScannedCount() >= 1000000 && !IsCancelled())
+            if (GetScannedCount() >= MaxResults && !IsCancelled())
             {
                 AppController.LogMessage(App2.UiStrings.ResultLimitReached());
             }
@@ -342,14 +342,14 @@ namespace Support
 {
     class Token
     {
-        internal ResultCode Kind;
+        internal TokenKind Kind;
         internal string Value;
-        internal Token(ResultCode kind)
+        internal Token(TokenKind kind)
         {
             Kind = kind;
         }
 
-        internal Token(ResultCode kind, string value)
+        internal Token(TokenKind kind, string value)
         {
             Kind = kind;
             Value = value;
@@ -358,31 +358,31 @@ namespace Support
         /// <summary>
         /// Kinds not listed here produce an empty string.
         /// </summary>
-        internal static string KindToText(ResultCode kind)
+        internal static string KindToText(TokenKind kind)
         {
             string text = App2.UiStrings.Empty();
 
-            if (kind == ResultCode.And)
+            if (kind == TokenKind.And)
             {
                 text = App2.UiStrings.AndKeyword();
             }
-            else if (kind == ResultCode.Or)
+            else if (kind == TokenKind.Or)
             {
                 text = App2.UiStrings.OrKeyword();
             }
-            else if (kind == ResultCode.Not)
+            else if (kind == TokenKind.Not)
             {
                 text = App2.UiStrings.NotKeyword();
             }
-            else if (kind == ResultCode.OpenParenthesis)
+            else if (kind == TokenKind.OpenParenthesis)
             {
                 text = App2.UiStrings.OpenParenthesis();
             }
-            else if (kind == ResultCode.CloseParenthesis)
+            else if (kind == TokenKind.CloseParenthesis)
             {
                 text = App2.UiStrings.CloseParenthesis();
             }
-            else if (kind == ResultCode.Condition)
+            else if (kind == TokenKind.Condition)
             {
                 text = App2.UiStrings.ConditionKeyword();
             }
@@ -443,8 +443,8 @@ namespace Support
         }
 
         internal abstract ParseContext CreateNested();
-        internal abstract bool Matches(string p0);
-        internal abstract bool Accepts(string p0);
+        internal abstract bool Matches(string variableName);
+        internal abstract bool Accepts(string op);
     }
 }
 
@@ -482,7 +482,7 @@ namespace Support
 
             if (result != null && tokens.Count > 0)
             {
-                if (tokens[0].Kind == ResultCode.And)
+                if (tokens[0].Kind == TokenKind.And)
                 {
                     tokens.Remove(tokens[0]);
                     Condition right = ParseExpression(tokens, context);
@@ -495,7 +495,7 @@ namespace Support
                         ThrowSyntaxError(App2.UiStrings.MissingAndOperand(), tokens);
                     }
                 }
-                else if (tokens[0].Kind == ResultCode.Or)
+                else if (tokens[0].Kind == TokenKind.Or)
                 {
                     tokens.Remove(tokens[0]);
                     Condition right = ParseExpression(tokens, context);
@@ -524,7 +524,7 @@ namespace Support
             Condition result = null;
             if (tokens.Count > 0)
             {
-                if (tokens[0].Kind == ResultCode.Not)
+                if (tokens[0].Kind == TokenKind.Not)
                 {
                     tokens.Remove(tokens[0]);
                     Condition operand = ParseTerm(tokens, context);
@@ -537,7 +537,7 @@ namespace Support
                         ThrowSyntaxError(App2.UiStrings.MissingNotOperand(), tokens);
                     }
                 }
-                else if (tokens[0].Kind == ResultCode.Condition)
+                else if (tokens[0].Kind == TokenKind.Condition)
                 {
                     string text = tokens[0].Value;
 
@@ -576,7 +576,7 @@ namespace Support
                     // the whole token list.
                     tokens.Remove(tokens[0]);
                 }
-                else if (tokens[0].Kind == ResultCode.OpenParenthesis)
+                else if (tokens[0].Kind == TokenKind.OpenParenthesis)
                 {
                     // Finds the matching close parenthesis by depth counting. For example, with "(
                     // a ) and b", position ends at 2, inner holds [a], and three tokens are
@@ -585,11 +585,11 @@ namespace Support
                     int depth = 1;
                     while (position < tokens.Count)
                     {
-                        if (tokens[position].Kind == ResultCode.OpenParenthesis)
+                        if (tokens[position].Kind == TokenKind.OpenParenthesis)
                         {
                             depth++;
                         }
-                        else if (tokens[position].Kind == ResultCode.CloseParenthesis)
+                        else if (tokens[position].Kind == TokenKind.CloseParenthesis)
                         {
                             depth--;
                             if (depth == 0)
@@ -694,7 +694,7 @@ namespace Support
             if (!unquoted.Contains('[') && !unquoted.Contains(']') && !unquoted.Contains('(') && !unquoted.Contains(')') &&
                 !unquoted.Contains(App2.UiStrings.AndOperator()) && !unquoted.Contains(App2.UiStrings.OrOperator()) && !unquoted.Contains(App2.UiStrings.NotOperator()))
             {
-                tokens.Add(new Token(ResultCode.Condition, trimmed));
+                tokens.Add(new Token(TokenKind.Condition, trimmed));
                 return;
             }
 
@@ -732,7 +732,7 @@ namespace Support
                 }
 
                 string inner = trimmed.Substring(1, closeIndex - 1);
-                tokens.Add(new Token(ResultCode.Condition, inner));
+                tokens.Add(new Token(TokenKind.Condition, inner));
                 // Skips the condition plus both brackets, then tokenizes whatever follows.
                 Tokenize(trimmed.Substring(inner.Length + 2), tokens);
                 #endregion
@@ -740,30 +740,30 @@ namespace Support
             else if (trimmed[0] == '(')
             {
                 #region --(
-                tokens.Add(new Token(ResultCode.OpenParenthesis));
+                tokens.Add(new Token(TokenKind.OpenParenthesis));
                 Tokenize(trimmed.Substring(1), tokens);
                 #endregion
             }
             else if (trimmed[0] == ')')
             {
                 #region --)
-                tokens.Add(new Token(ResultCode.CloseParenthesis));
+                tokens.Add(new Token(TokenKind.CloseParenthesis));
                 Tokenize(trimmed.Substring(1), tokens);
                 #endregion
             }
             else if (trimmed.ToLower().StartsWith(App2.UiStrings.NotKeyword()))
             {
-                tokens.Add(new Token(ResultCode.Not));
+                tokens.Add(new Token(TokenKind.Not));
                 Tokenize(trimmed.Substring(3), tokens);
             }
             else if (trimmed.ToLower().StartsWith(App2.UiStrings.AndKeyword()))
             {
-                tokens.Add(new Token(ResultCode.And));
+                tokens.Add(new Token(TokenKind.And));
                 Tokenize(trimmed.Substring(3), tokens);
             }
             else if (trimmed.ToLower().StartsWith(App2.UiStrings.OrKeyword()))
             {
-                tokens.Add(new Token(ResultCode.Or));
+                tokens.Add(new Token(TokenKind.Or));
                 Tokenize(trimmed.Substring(2), tokens);
             }
             else
@@ -791,7 +791,7 @@ namespace Support
         {
         }
 
-        internal abstract void Visit(Node p0);
+        internal abstract void Visit(Node node);
     }
 }
 
@@ -823,9 +823,9 @@ namespace Cryptography
         {
         }
 
-        internal abstract bool Matches(Support.ConditionTarget p0);
-        internal abstract Support.TriState Evaluate(Support.ConditionTarget p0);
-        internal abstract string ToText(string p0);
+        internal abstract bool Matches(Support.ConditionTarget target);
+        internal abstract Support.TriState Evaluate(Support.ConditionTarget target);
+        internal abstract string ToText(string prefix);
     }
 }
 
@@ -968,7 +968,7 @@ namespace App.Conditions
 
         internal override string ToText(string prefix)
         {
-            return (prefix + (text.Contains(' ') ? App2.UiStrings.Quote() + text + App2.UiStrings.Quote() : text));
+            return prefix + (text.Contains(' ') ? App2.UiStrings.Quote() + text + App2.UiStrings.Quote() : text);
         }
 
         internal override void Accept(Support.NodeVisitor visitor)

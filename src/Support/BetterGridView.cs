@@ -61,10 +61,10 @@ namespace Support
 		/// <summary>
 		/// Records the sort order and shows its glyph on the sorted column only.
 		/// </summary>
-		internal void SetSortGlyphs(SortParams p)
+		internal void SetSortGlyphs(SortParams sortParams)
 		{
-			sortColumn = p.Column >= 0 && p.Column < Columns.Count ? p.Column : -1;
-			sortAscending = p.Ascending;
+			sortColumn = sortParams.Column >= 0 && sortParams.Column < Columns.Count ? sortParams.Column : -1;
+			sortAscending = sortParams.Ascending;
 			foreach (DataGridViewColumn column in Columns)
 			{
 				column.HeaderCell.SortGlyphDirection = column.Index != sortColumn ? SortOrder.None : (sortAscending ? SortOrder.Ascending : SortOrder.Descending);

@@ -3,7 +3,7 @@ namespace Support
 	/// <summary>
 	/// Token kinds of the query tokenizer.
 	/// </summary>
-	internal enum ResultCode
+	internal enum TokenKind
 	{
 		Condition = 0,
 		And = 1,
