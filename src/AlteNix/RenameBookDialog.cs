@@ -10,7 +10,7 @@ using Support;
 namespace AlteNix
 {
   /// <summary>
-  /// Callers set book, primaryRoot and secondaryRoot before showing the dialog; book.Filepath is
+  /// Callers set book, primaryRoot and secondaryRoot before showing the dialog; book.Key is
   /// relative to primaryRoot. With book null the fields stay empty on load.
   /// </summary>
   public class RenameBookDialog : LimitSizingForm
@@ -46,7 +46,7 @@ namespace AlteNix
       {
         cboBookLocation.Text = primaryRoot;
         cboBookLocationText.Text = Path.GetDirectoryName(book.Key);
-        // The file name part of Filepath is the current name. CurrentName's setter puts it into
+        // The file name part of Key is the current name. CurrentName's setter puts it into
         // both the read-only label and the new-name box.
         CurrentName = Path.GetFileName(book.Key);
       }
@@ -79,7 +79,7 @@ namespace AlteNix
     {
       get
       {
-        // The new path stays in the book's folder, e.g. Filepath "Fiction\Old" and NewName "New"
+        // The new path stays in the book's folder, e.g. Key "Fiction\Old" and NewName "New"
         // give "Fiction\New".
         return Path.Combine(
           Path.GetDirectoryName(book.Key), NewName);
@@ -152,16 +152,16 @@ namespace AlteNix
         StringComparer.CurrentCultureIgnoreCase))
       {
         // Can't use a reserved name
-        string errStuff = UiStrings.ReservedNameError();
+        string message = UiStrings.ReservedNameError();
         // Every reserved name is listed, each quoted, with list separators between them and the
         // sentence end after the last.
         for (int k = 0; k < Library.ReservedNames.Length; k++)
         {
-          if (k > 0) errStuff += UiStrings.ListSeparator();
-          errStuff = errStuff + UiStrings.Quote() + Library.ReservedNames[k] + UiStrings.Quote();
+          if (k > 0) message += UiStrings.ListSeparator();
+          message = message + UiStrings.Quote() + Library.ReservedNames[k] + UiStrings.Quote();
         }
-        errStuff += UiStrings.SentenceEnd();
-        ShowErrorMessage(errStuff);
+        message += UiStrings.SentenceEnd();
+        ShowErrorMessage(message);
       }
       else
       {

@@ -27,7 +27,7 @@ namespace Cryptography {
             Items = items;
             Mode = mode;
             StartedAt = DateTime.Now;
-            // Clearing FinishedAt makes Elapsed report TimeSpan.MinValue until ProcessItems ends.
+            // Clearing FinishedAt makes Elapsed report TimeSpan.MinValue until Execute ends.
             FinishedAt = DateTime.MinValue;
             this.Run();
         }
@@ -63,10 +63,10 @@ namespace Cryptography {
         
         private void WriteNotes(Support.MetaNotesItem item) {
             string path = item.File.Key;
-            bool flag;
+            bool cancelled;
             // Metadata is overwritten even when the import returns null, so a failed item reports
             // -1 from Number, Duration and Size.
-            Support.ImportResult result=item.Metadata=Store.ImportNotes(path, out flag, true, IsCancelled);
+            Support.ImportResult result=item.Metadata=Store.ImportNotes(path, out cancelled, true, IsCancelled);
             if (result==null) {
                 item.State = MetaNotesOperationState.Error;
                 item.Message = App2.UiStrings.fjb()+item.File.Key+App2.UiStrings.dkr();
@@ -78,7 +78,7 @@ namespace Cryptography {
                     item.Message = App2.UiStrings.fjc()+item.File.Key+App2.UiStrings.fjd();
                 }
                 else {
-                    // A missing yv is fetched once through Store.wr and kept on the record. If
+                    // A missing notes file is created once through Store.CreateNotesFile and kept on the record. If
                     // that also fails, the item ends as Error.
                     if (item.File.NotesFilePath==null) {
                         item.File.NotesFilePath = Store.CreateNotesFile(path);
@@ -140,7 +140,7 @@ namespace Cryptography {
                 }
             }
             else {
-                // With no yv there is nothing to read. The item is still marked FromNotes, with
+                // With no notes file there is nothing to read. The item is still marked FromNotes, with
                 // Metadata unchanged.
                 item.State = MetaNotesOperationState.FromNotes;
             }

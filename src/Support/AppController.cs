@@ -128,7 +128,7 @@ namespace Support
 			{
 				UiStrings.ProgramName(),
 				CollectionHelpers.GetFileVersion(),
-				AppController.debugMode ? (UiStrings.DebugTag()) : string.Empty,
+				AppController.debugMode ? UiStrings.DebugTag() : string.Empty,
 				DateFormatter.FormatDate(Timestamp.BuildAt)
 			});
 			AppController.LogMessage(UiStrings.BuildInfoPrefix() + BuildInfo.GetDescription());
@@ -136,10 +136,10 @@ namespace Support
 			// This must run before the runtime check, because it sets runtimeOutdated and the
 			// saved runtimeHash.
 			AppController.LoadStatusFile();
-			int num = AppController.ComputeRuntimeHash();
+			int currentHash = AppController.ComputeRuntimeHash();
 			// Unpack again if the saved version does not match, the folder is missing, or its
 			// contents no longer match the saved hash. A missing folder gives -1.
-			if (AppController.runtimeOutdated || !Directory.Exists(AppController.runtimeFolder) || num != AppController.runtimeHash)
+			if (AppController.runtimeOutdated || !Directory.Exists(AppController.runtimeFolder) || currentHash != AppController.runtimeHash)
 			{
 				AppController.RefreshRuntime();
 			}
@@ -211,11 +211,11 @@ namespace Support
 		private static string BuildFolderSignature(string root)
 		{
 			string text = string.Empty;
-			IEnumerable<string> enumerable = from fl in Directory.GetFiles(root, UiStrings.AllFilesPattern(), SearchOption.TopDirectoryOnly) orderby fl
+			IEnumerable<string> files = from fl in Directory.GetFiles(root, UiStrings.AllFilesPattern(), SearchOption.TopDirectoryOnly) orderby fl
 			select fl;
-			foreach (string current in enumerable)
+			foreach (string file in files)
 			{
-				FileInfo fileInfo = new FileInfo(current);
+				FileInfo fileInfo = new FileInfo(file);
 				text = string.Concat(new string[]
 				{
 					text, 
@@ -227,11 +227,11 @@ namespace Support
 					fileInfo.LastWriteTimeUtc.Ticks.ToString()
 				});
 			}
-			IEnumerable<string> enumerable2 = from dr in Directory.GetDirectories(root) orderby dr
+			IEnumerable<string> subfolders = from dr in Directory.GetDirectories(root) orderby dr
 			select dr;
-			foreach (string current2 in enumerable2)
+			foreach (string subfolder in subfolders)
 			{
-				text += AppController.BuildFolderSignature(current2);
+				text += AppController.BuildFolderSignature(subfolder);
 			}
 			return text;
 		}
@@ -251,7 +251,7 @@ namespace Support
 			catch (Exception ex)
 			{
 				AppController.LogMessage(UiStrings.DeleteRuntimeErrorPrefix() + AppController.runtimeFolder + UiStrings.DeleteRuntimeErrorSeparator() + ex.Message);
-				MainForms.MessageDialogs.ShowMessage(MainForms.MainWindow, (UiStrings.DeleteRuntimeErrorMessage()), MessageBoxIcon.Hand);
+				MainForms.MessageDialogs.ShowMessage(MainForms.MainWindow, UiStrings.DeleteRuntimeErrorMessage(), MessageBoxIcon.Hand);
 				return;
 			}
 			// The archive sits beside the executable, not in the current directory, which Startup
@@ -273,7 +273,7 @@ namespace Support
 			catch (Exception ex)
 			{
 				AppController.LogMessage(UiStrings.ExtractRuntimeErrorPrefix() + AppController.runtimeFolder + UiStrings.ExtractRuntimeErrorMiddle() + AppController.runtimeFolder + UiStrings.ExtractRuntimeErrorSeparator() + ex.Message);
-				MainForms.MessageDialogs.ShowMessage(MainForms.MainWindow, (UiStrings.ExtractRuntimeErrorMessage()), MessageBoxIcon.Hand);
+				MainForms.MessageDialogs.ShowMessage(MainForms.MainWindow, UiStrings.ExtractRuntimeErrorMessage(), MessageBoxIcon.Hand);
 				return;
 			}
 			// The hash is updated only after a successful unpack. Every failure path above returns
@@ -310,34 +310,34 @@ namespace Support
 		{
 			// CR and LF are replaced so every entry stays on one line of the file.
 			text = text.Replace(UiStrings.CarriageReturn(), UiStrings.LineBreakReplacement()).Replace(UiStrings.LineFeed(), UiStrings.LineBreakReplacement());
-			string text2 = DateFormatter.FormatTimestamp(DateTime.Now) + UiStrings.LogTimestampSeparator() + text;
+			string line = DateFormatter.FormatTimestamp(DateTime.Now) + UiStrings.LogTimestampSeparator() + text;
 			// An entry identical to the previous one, timestamp included, is dropped.
-			if (text2 == AppController.lastLogLine)
+			if (line == AppController.lastLogLine)
 			{
 				return;
 			}
-			AppController.lastLogLine = text2;
+			AppController.lastLogLine = line;
 			if (AppController.LogOpen && AppController.LogWriter != null)
 			{
 				try
 				{
-					object obj;
+					object logLock;
 					// Lines may come from several threads. The writer is the lock, so the list and
 					// the file receive entries in the same order.
-					Monitor.Enter(obj = AppController.LogWriter);
+					Monitor.Enter(logLock = AppController.LogWriter);
 					try
 					{
-						AppController.LogLines.Add(text2);
-						AppController.LogWriter.WriteLine(text2);
+						AppController.LogLines.Add(line);
+						AppController.LogWriter.WriteLine(line);
 						AppController.LogWriter.Flush();
 					}
 					finally
 					{
-						Monitor.Exit(obj);
+						Monitor.Exit(logLock);
 					}
 					// Listeners are called outside the lock. Any exception from writing or from a
 					// listener is swallowed.
-					AppController.RaiseLogEvent(new LogEventArgs(text2));
+					AppController.RaiseLogEvent(new LogEventArgs(line));
 				}
 				catch (Exception)
 				{
@@ -349,13 +349,13 @@ namespace Support
 		{
 			// Lock-free add: retry until no other thread has replaced the delegate between the
 			// read and the swap.
-			EventHandler<LogEventArgs> eventHandler = AppController.logEvent;
+			EventHandler<LogEventArgs> current = AppController.logEvent;
 			while (true)
 			{
-				EventHandler<LogEventArgs> eventHandler2 = eventHandler;
-				EventHandler<LogEventArgs> value2 = (EventHandler<LogEventArgs>)System.Delegate.Combine(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange<EventHandler<LogEventArgs>>(ref AppController.logEvent, value2, eventHandler2);
-				if (eventHandler == eventHandler2)
+				EventHandler<LogEventArgs> expected = current;
+				EventHandler<LogEventArgs> updated = (EventHandler<LogEventArgs>)System.Delegate.Combine(expected, value);
+				current = Interlocked.CompareExchange<EventHandler<LogEventArgs>>(ref AppController.logEvent, updated, expected);
+				if (current == expected)
 				{
 					break;
 				}
@@ -365,13 +365,13 @@ namespace Support
 		internal static void RemoveLogListener(EventHandler<LogEventArgs> value)
 		{
 			// Same retry loop as AddLogListener, used here for removal.
-			EventHandler<LogEventArgs> eventHandler = AppController.logEvent;
+			EventHandler<LogEventArgs> current = AppController.logEvent;
 			while (true)
 			{
-				EventHandler<LogEventArgs> eventHandler2 = eventHandler;
-				EventHandler<LogEventArgs> value2 = (EventHandler<LogEventArgs>)System.Delegate.Remove(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange<EventHandler<LogEventArgs>>(ref AppController.logEvent, value2, eventHandler2);
-				if (eventHandler == eventHandler2)
+				EventHandler<LogEventArgs> expected = current;
+				EventHandler<LogEventArgs> updated = (EventHandler<LogEventArgs>)System.Delegate.Remove(expected, value);
+				current = Interlocked.CompareExchange<EventHandler<LogEventArgs>>(ref AppController.logEvent, updated, expected);
+				if (current == expected)
 				{
 					break;
 				}
@@ -394,59 +394,58 @@ namespace Support
 		private static bool LoadStatusFile()
 		{
 			bool result = true;
-			string[] array = AppController.statusFile.GetLatestBackupLines();
-			if (array.Length > 0)
+			string[] lines = AppController.statusFile.GetLatestBackupLines();
+			if (lines.Length > 0)
 			{
-				string[] array2 = array;
-				for (int i = 0; i < array2.Length; i++)
+				for (int i = 0; i < lines.Length; i++)
 				{
-					string text = array2[i];
+					string line = lines[i];
 					try
 					{
-						if (text.StartsWith(UiStrings.FileVersionKey()))
+						if (line.StartsWith(UiStrings.FileVersionKey()))
 						{
-							string key = SettingsTextCodec.GetValue(text, UiStrings.FileVersionKey());
-							if (key == CollectionHelpers.GetFileVersion().ToString())
+							string value = SettingsTextCodec.GetValue(line, UiStrings.FileVersionKey());
+							if (value == CollectionHelpers.GetFileVersion().ToString())
 							{
 								AppController.runtimeOutdated = false;
 							}
 						}
 						else
 						{
-							if (text.StartsWith(UiStrings.ProgramSettingsKey()))
+							if (line.StartsWith(UiStrings.ProgramSettingsKey()))
 							{
-								string key = SettingsTextCodec.GetValue(text, UiStrings.ProgramSettingsKey());
-								AppController.Config = new AppSettings(key);
+								string value = SettingsTextCodec.GetValue(line, UiStrings.ProgramSettingsKey());
+								AppController.Config = new AppSettings(value);
 							}
 							else
 							{
-								if (text.StartsWith(UiStrings.ViewManagerKey()))
+								if (line.StartsWith(UiStrings.ViewManagerKey()))
 								{
-									string key = SettingsTextCodec.GetValue(text, UiStrings.ViewManagerKey());
-									FieldNameRegistry.FromSettingsString(key);
+									string value = SettingsTextCodec.GetValue(line, UiStrings.ViewManagerKey());
+									FieldNameRegistry.FromSettingsString(value);
 								}
 								else
 								{
-									if (text.StartsWith(UiStrings.BookDetailsManagerKey()))
+									if (line.StartsWith(UiStrings.BookDetailsManagerKey()))
 									{
-										string key = SettingsTextCodec.GetValue(text, UiStrings.BookDetailsManagerKey());
-										AppEvents.FromSettingsString(key);
+										string value = SettingsTextCodec.GetValue(line, UiStrings.BookDetailsManagerKey());
+										AppEvents.FromSettingsString(value);
 									}
 									else
 									{
-										if (text.StartsWith(UiStrings.LastProcessIdKey()))
+										if (line.StartsWith(UiStrings.LastProcessIdKey()))
 										{
-											string key = SettingsTextCodec.GetValue(text, UiStrings.LastProcessIdKey());
-											if (!string.IsNullOrEmpty(key))
+											string value = SettingsTextCodec.GetValue(line, UiStrings.LastProcessIdKey());
+											if (!string.IsNullOrEmpty(value))
 											{
 												// A non-numeric value throws here and is reported as
 												// an invalid line.
-												int num = int.Parse(key);
-												if (num > 0)
+												int processId = int.Parse(value);
+												if (processId > 0)
 												{
 													try
 													{
-														Process processById = Process.GetProcessById(num);
+														Process processById = Process.GetProcessById(processId);
 														// A server left over from an earlier session is
 														// killed. The process name is checked first because
 														// the ID may now belong to an unrelated process.
@@ -460,19 +459,19 @@ namespace Support
 													catch (Exception ex)
 													{
 														result = false;
-														AppController.LogMessage(string.Format(UiStrings.KillProcessErrorFormat(), num, ex.Message));
+														AppController.LogMessage(string.Format(UiStrings.KillProcessErrorFormat(), processId, ex.Message));
 													}
 												}
 											}
 										}
 										else
 										{
-											if (text.StartsWith(UiStrings.WebSiteHashKey()))
+											if (line.StartsWith(UiStrings.WebSiteHashKey()))
 											{
-												string key = SettingsTextCodec.GetValue(text, UiStrings.WebSiteHashKey());
-												if (!string.IsNullOrWhiteSpace(key))
+												string value = SettingsTextCodec.GetValue(line, UiStrings.WebSiteHashKey());
+												if (!string.IsNullOrWhiteSpace(value))
 												{
-													AppController.runtimeHash = int.Parse(key);
+													AppController.runtimeHash = int.Parse(value);
 												}
 											}
 										}
@@ -484,7 +483,7 @@ namespace Support
 					catch (Exception)
 					{
 						result = false;
-						AppController.LogMessage(UiStrings.InvalidStatusLinePrefix() + text + UiStrings.InvalidStatusLineSuffix());
+						AppController.LogMessage(UiStrings.InvalidStatusLinePrefix() + line + UiStrings.InvalidStatusLineSuffix());
 					}
 				}
 			}
@@ -583,7 +582,7 @@ namespace Support
 			bool result = false;
 			DravoTia.CommonAdmin.Command command = new DravoTia.CommonAdmin.Command
 			{
-				commandType = (DravoTia.CommonAdmin.Command.CommandType.Shutdown)
+				commandType = DravoTia.CommonAdmin.Command.CommandType.Shutdown
 			};
 			try
 			{
@@ -732,7 +731,7 @@ namespace Support
 			}
 			return AppController.SendCommand(new DravoTia.CommonAdmin.Command
 			{
-				commandType = (DravoTia.CommonAdmin.Command.CommandType.RemoveUser),
+				commandType = DravoTia.CommonAdmin.Command.CommandType.RemoveUser,
 				userName = userName
 			});
 		}
@@ -741,7 +740,7 @@ namespace Support
 		{
 			return AppController.SendCommand(new DravoTia.CommonAdmin.Command
 			{
-				commandType = (DravoTia.CommonAdmin.Command.CommandType.SetPort),
+				commandType = DravoTia.CommonAdmin.Command.CommandType.SetPort,
 				serverPort = AppController.Config.CurrentPort
 			});
 		}
@@ -750,7 +749,7 @@ namespace Support
 		{
 			return AppController.SendCommand(new DravoTia.CommonAdmin.Command
 			{
-				commandType = (DravoTia.CommonAdmin.Command.CommandType.UpdateSearchCache)
+				commandType = DravoTia.CommonAdmin.Command.CommandType.UpdateSearchCache
 			});
 		}
 
@@ -758,24 +757,22 @@ namespace Support
 		{
 			return AppController.SendCommand(new DravoTia.CommonAdmin.Command
 			{
-				commandType = (DravoTia.CommonAdmin.Command.CommandType.GetUsers)
+				commandType = DravoTia.CommonAdmin.Command.CommandType.GetUsers
 			});
 		}
 
 		internal static Dictionary<string, User> LoadUsers(string users)
 		{
-			string[] array = users.Split(new string[]
+			string[] lines = users.Split(new string[]
 			{
 				Environment.NewLine
 			}, StringSplitOptions.RemoveEmptyEntries);
 			// The dictionary is replaced before parsing. A duplicate name makes Add throw and
 			// leaves Users holding only the entries parsed so far.
 			AppController.Users = new Dictionary<string, User>();
-			string[] array2 = array;
-			for (int i = 0; i < array2.Length; i++)
+			for (int i = 0; i < lines.Length; i++)
 			{
-				string text = array2[i];
-				User user = new User(text);
+				User user = new User(lines[i]);
 				AppController.Users.Add(user.GetName(), user);
 			}
 			return AppController.Users;
@@ -787,8 +784,7 @@ namespace Support
 			{
 				if (current.GetName() == userName)
 				{
-					User result = current;
-					return result;
+					return current;
 				}
 			}
 			return null;

@@ -243,10 +243,10 @@ namespace Support {
             /// FIND_FIRST_EX_CASE_SENSITIVE and flag 2 is FIND_FIRST_EX_LARGE_FETCH. searchOp stays
             /// 0, a plain name match.
             /// </summary>
-            public FileSearchEnumerator(string path, string searchPattern, SearchOption searchOption, bool findFinesOnly, bool findCaseSensitively, bool findLargeFetch) {
+            public FileSearchEnumerator(string path, string searchPattern, SearchOption searchOption, bool findBasicInfoOnly, bool findCaseSensitively, bool findLargeFetch) {
                 Initialize(path, searchPattern, searchOption);
                 useFindEx = true;
-                infoLevel = findFinesOnly ? 1 : 0;
+                infoLevel = findBasicInfoOnly ? 1 : 0;
                 additionalFlags |= findCaseSensitively ? 1 : 0;
                 additionalFlags |= findLargeFetch ? 2 : 0;
             }
