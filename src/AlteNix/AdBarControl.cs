@@ -149,11 +149,11 @@ namespace AlteNix {
         private void Ad_Click(object sender=null, EventArgs e=null) {
             // currentIndex is valid here because the constructor already ran NextAd.
             AdBarControl.AdEntry entry = this.ads[this.currentIndex];
-            string str = UiStrings.dks()+this.adLinks[(int)entry.Kind];
+            string url = UiStrings.dks()+this.adLinks[(int)entry.Kind];
             try {
                 // Process.Start hands the string to the shell. Any failure is ignored and the
                 // click then does nothing.
-                Support.CollectionHelpers.ShellOpen(str, string.Empty);
+                Support.CollectionHelpers.ShellOpen(url, string.Empty);
             }
             catch (Exception) {
             }

@@ -62,8 +62,8 @@ namespace AlteNix
         private bool ValidateName()
         {
             bool res    = false;
-            string text = this.TemplateName;
-            if (string.IsNullOrEmpty(text))
+            string name = this.TemplateName;
+            if (string.IsNullOrEmpty(name))
             {
                 this.ShowError(UiStrings.EmptyTemplateNameMessage());
             }
@@ -71,9 +71,9 @@ namespace AlteNix
             {
                 // The duplicate check uses the trimmed name, which is the same value that gets
                 // stored.
-                if (FieldNameRegistry.Templates.ContainsKey(text))
+                if (FieldNameRegistry.Templates.ContainsKey(name))
                 {
-                    this.ShowError(UiStrings.TemplateExistsPrefix() + text + UiStrings.TemplateExistsSuffix());
+                    this.ShowError(UiStrings.TemplateExistsPrefix() + name + UiStrings.TemplateExistsSuffix());
                 }
                 else
                 {

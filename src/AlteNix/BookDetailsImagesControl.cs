@@ -877,11 +877,11 @@ namespace AlteNix
 
         // Event Raised When a Page has been Updated
         event EventHandler<ItemSelectedArgs> PageActivated;
-        internal void AddNodeActivated(EventHandler<ItemSelectedArgs> handler)
+        internal void AddPageActivated(EventHandler<ItemSelectedArgs> handler)
         {
             PageActivated += handler;
         }
-        internal void RemoveNodeActivated(EventHandler<ItemSelectedArgs> handler)
+        internal void RemovePageActivated(EventHandler<ItemSelectedArgs> handler)
         {
             PageActivated -= handler;
         }

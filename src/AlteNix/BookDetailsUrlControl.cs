@@ -133,8 +133,8 @@ namespace AlteNix
         /// </summary>
         private void DeleteButton_Click(object sender, EventArgs e)
         {
-            string text = urlTextBox.Text.Trim();
-            if (GetBookContext() != null && !string.IsNullOrEmpty(text))
+            string url = urlTextBox.Text.Trim();
+            if (GetBookContext() != null && !string.IsNullOrEmpty(url))
             {
                 DeleteUrlFile();
             }
@@ -316,18 +316,17 @@ namespace AlteNix
         {
             // Set before the prompt, so answering no does not beep. Only an empty or invalid
             // clipboard, or an exception before this point, leads to the beep.
-            bool flag = false;
+            bool handled = false;
             try
             {
-                string text = GetClipboardUrl();
-                if (!string.IsNullOrEmpty(text))
+                string clipboardUrl = GetClipboardUrl();
+                if (!string.IsNullOrEmpty(clipboardUrl))
                 {
-                    flag = true;
-                    string cleaned = CleanUrl(text);
+                    handled = true;
+                    string cleaned = CleanUrl(clipboardUrl);
                     if (string.IsNullOrWhiteSpace(urlTextBox.Text) ||
                         DisplayYesNoQuestion(UiStrings.ReplaceUrlPrompt() + cleaned + UiStrings.ReplaceUrlPromptEnd()))
                     {
-                        flag = true;
                         urlTextBox.Text = cleaned;
                         CommitUrl();
                     }
@@ -337,7 +336,7 @@ namespace AlteNix
             {
             }
 
-            if (!flag)
+            if (!handled)
             {
                 AppController.PlayWarningBeep();
             }
@@ -345,20 +344,20 @@ namespace AlteNix
 
         private void CleanButton_Click(object sender, EventArgs e)
         {
-            bool flag = false;
-            string text = urlTextBox.Text;
-            if (!string.IsNullOrWhiteSpace(text))
+            bool handled = false;
+            string url = urlTextBox.Text;
+            if (!string.IsNullOrWhiteSpace(url))
             {
-                text = text.Trim();
-                if (Uri.IsWellFormedUriString(text, UriKind.Absolute))
+                url = url.Trim();
+                if (Uri.IsWellFormedUriString(url, UriKind.Absolute))
                 {
-                    flag = true;
-                    urlTextBox.Text = CleanUrl(text);
+                    handled = true;
+                    urlTextBox.Text = CleanUrl(url);
                     CommitUrl();
                 }
             }
 
-            if (!flag)
+            if (!handled)
             {
                 AppController.PlayWarningBeep();
             }

@@ -101,13 +101,13 @@ namespace AlteNix
 			this.linkUpControl(this.dateVariablesSelectionControl, this.dateFields);
 			this.linkUpControl(this.numberVariablesSelectionControl, this.numberFields);
 			this.linkUpControl(this.urlVariablesSelectionControl, this.urlFields);
-			foreach (string text in FieldNameRegistry.ItemDetailsDefinitions.Keys)
+			foreach (string field in FieldNameRegistry.ItemDetailsDefinitions.Keys)
 			{
 				// Each registry key gives two link names: the raw item field and its page form.
 				this.addVariables(this.urlVariablesSelectionControl, new string[]
 				{
-					"SearchItem_Field_" + text,
-					App2.UiStrings.ItemFieldPagePrefix() + text
+					"SearchItem_Field_" + field,
+					App2.UiStrings.ItemFieldPagePrefix() + field
 				});
 			}
 			// Paired with the unsubscribe in dialog_FormClosed.
@@ -138,8 +138,7 @@ namespace AlteNix
 				ColumnCatalog.ColumnDefinition variableDefinition = ColumnCatalog.GetVariableDefinition(name);
 				// Boxes start checked for names already in selectedColumns. This relies on the
 				// list still holding the saved choices, which FormClosed replaces.
-				bool flag = this.FindColumn(name) != null;
-				control.AddVariable(variableDefinition, flag);
+				control.AddVariable(variableDefinition, this.FindColumn(name) != null);
 			}
 		}
 
@@ -182,17 +181,17 @@ namespace AlteNix
 			return this.selectedColumns.Find((ColumnCatalog.ColumnDefinition column) => FolderHasher.IsNameMatch(column.Name, true, columnName));
 		}
 
-		private void setNoteButton_Click(object sender, EventArgs e)
+		private void addVariableButton_Click(object sender, EventArgs e)
 		{
 			// A valid name already in the link group is refused and focus returns to the input.
 			// Only a new name clears the input and is added as a checked link column.
-			bool flag = this.notesFieldControl.ValidateFieldName();
+			bool canAdd = this.notesFieldControl.ValidateFieldName();
 			string fieldName = this.notesFieldControl.GetFieldName();
-			if (flag)
+			if (canAdd)
 			{
-				if (this.urlVariablesSelectionControl.FindText(fieldName) != null)
+				if (this.urlVariablesSelectionControl.FindVariable(fieldName) != null)
 				{
-					flag = false;
+					canAdd = false;
 					MainForms.MessageDialogs.ShowMessage(this, fieldName + "の項目は [URL/ファイルパス] のグループに追加されましたので、ここでの追加はキャンセルします。", MessageBoxIcon.Hand);
 					this.notesFieldControl.Focus();
 				}
@@ -201,7 +200,7 @@ namespace AlteNix
 					this.notesFieldControl.ClearFieldName();
 				}
 			}
-			if (flag)
+			if (canAdd)
 			{
 				ColumnCatalog.ColumnDefinition columnDef = new ColumnCatalog.ColumnDefinition(fieldName, ColumnCatalog.ColumnKind.Url, false, false);
 				this.urlVariablesSelectionControl.AddVariable(columnDef, true);
@@ -247,7 +246,7 @@ namespace AlteNix
 			this.addVariableButton.Text = "タグを追加";
 			this.toolTip.SetToolTip(this.addVariableButton, "URL/ファイルパスのグループの一番下に変数を追加します");
 			this.addVariableButton.UseVisualStyleBackColor = true;
-			this.addVariableButton.Click += new EventHandler(this.setNoteButton_Click);
+			this.addVariableButton.Click += new EventHandler(this.addVariableButton_Click);
 			this.definitionInformationLabel.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 			this.definitionInformationLabel.BackColor = SystemColors.Info;
 			this.definitionInformationLabel.BorderStyle = BorderStyle.FixedSingle;

@@ -156,7 +156,7 @@ namespace AlteNix
 			this.imagesPanel.Height = 260;
 			this.imagesPanel.AddImageChanged(new EventHandler<ImageEventArgs>(this.imagesPanel_ImageChanged));
 			this.imagesPanel.AddPageSelected(new EventHandler<ItemSelectedArgs>(this.imagesPanel_PageSelected));
-			this.imagesPanel.AddNodeActivated(this.imagesPanel_PageActivated);
+			this.imagesPanel.AddPageActivated(this.imagesPanel_PageActivated);
 			this.notesPanel.Dock = DockStyle.Fill;
 			this.notesPanel.CreateNoteFields();
 			// The panels start in their no-book state until a book is chosen.

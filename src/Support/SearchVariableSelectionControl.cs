@@ -46,7 +46,7 @@ namespace Support
 		/// </summary>
 		internal void AddVariable(ColumnCatalog.ColumnDefinition def, bool isChecked)
 		{
-			object item = this.FindText(def.Name);
+			object item = this.FindVariable(def.Name);
 			if (item == null)
 			{
 				this.variableListBox.Items.Add(def, isChecked);
@@ -73,11 +73,11 @@ namespace Support
 		/// <summary>
 		/// The listed variable of that name, null if none.
 		/// </summary>
-		internal object FindText(string text)
+		internal object FindVariable(string name)
 		{
 			foreach (ColumnCatalog.ColumnDefinition item in this.variableListBox.Items)
 			{
-				if (string.Equals(item.Name, text, StringComparison.OrdinalIgnoreCase))
+				if (string.Equals(item.Name, name, StringComparison.OrdinalIgnoreCase))
 				{
 					return item;
 				}
