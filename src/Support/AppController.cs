@@ -238,7 +238,7 @@ namespace Support
 
 		internal static void RefreshRuntime()
 		{
-			string text;
+			string message;
 			try
 			{
 				// The old folder is removed first so leftover files cannot affect the new hash. If
@@ -260,9 +260,9 @@ namespace Support
 			string path = Path.Combine(directoryInfo.FullName, UiStrings.RuntimeArchiveName());
 			if (!File.Exists(path))
 			{
-				text = UiStrings.RuntimeArchiveMissingMessage();
-				AppController.LogMessage(text);
-				MainForms.MessageDialogs.ShowMessage(MainForms.MainWindow, text, MessageBoxIcon.Hand);
+				message = UiStrings.RuntimeArchiveMissingMessage();
+				AppController.LogMessage(message);
+				MainForms.MessageDialogs.ShowMessage(MainForms.MainWindow, message, MessageBoxIcon.Hand);
 				return;
 			}
 			try
@@ -797,22 +797,22 @@ namespace Support
 
 		internal static string GetLocalIpAddress()
 		{
-			string text = UiStrings.DefaultIpAddress();
+			string address = UiStrings.DefaultIpAddress();
 			// Tries ports 65530 down to 65501. A UDP connect only picks a route and sends nothing,
 			// and the local end of that route gives the address. If every attempt fails, the
 			// default address is returned.
-			for (int i = 65530; i > 65500; i--)
+			for (int port = 65530; port > 65500; port--)
 			{
 				try
 				{
 					Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.IP);
 					try
 					{
-						socket.Connect(UiStrings.ProbeHost(), i);
+						socket.Connect(UiStrings.ProbeHost(), port);
 						string ipAddress = ((IPEndPoint)socket.LocalEndPoint).Address.ToString();
 						if (!string.IsNullOrWhiteSpace(ipAddress))
 						{
-							text = ipAddress;
+							address = ipAddress;
 							break;
 						}
 					}
@@ -828,7 +828,7 @@ namespace Support
 				{
 				}
 			}
-			return text;
+			return address;
 		}
 
 		internal static void PlaySuccessBeep()
